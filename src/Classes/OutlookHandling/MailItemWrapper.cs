@@ -1,0 +1,17 @@
+using MELNORIX.Classes.GroupAction;
+using MELNORIX.Collector;
+using MELNORIX.Ui.Windows;
+using Microsoft.Office.Interop.Outlook;
+
+namespace MELNORIX.Classes.OutlookHandling
+{
+    class MailItemWrapper : InspectorWrapper
+    {
+        /// <summary>
+        /// Mail item shown in the wrapped window, settable only within this class.
+        /// </summary>
+        public MailItem Item { get; private set; }
+
+        public MailItemWrapper(Inspector inspector) : base(inspector) { }
+    }
+}
