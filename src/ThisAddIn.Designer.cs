@@ -9,7 +9,29 @@ namespace MELNORIX {
     
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
-    public sealed partial class ThisAddIn {
+    [Microsoft.VisualStudio.Tools.Applications.Runtime.StartupObjectAttribute(0)]
+    public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase {
+        
+        internal Outlook.Application Application;
+        
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public ThisAddIn(global::Microsoft.Office.Tools.Outlook.Factory factory, global::System.IServiceProvider serviceProvider) : 
+                base(factory, serviceProvider, "AddIn", "ThisAddIn") {
+            Globals.Factory = factory;
+        }
+        
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        protected override void Initialize() {
+            base.Initialize();
+            this.Application = this.GetHostItem<Outlook.Application>(typeof(Outlook.Application), "Application");
+            Globals.ThisAddIn = this;
+        }
+        
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        protected override void FinishInitialization() {
+            this.InternalStartup();
+            this.OnStartup();
+        }
     }
     
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
@@ -21,6 +43,12 @@ namespace MELNORIX {
         }
         
         private static Microsoft.Office.Tools.Outlook.Factory _factory;
+        
+        private static ThisAddIn _ThisAddIn;
+        
+        private static ThisRibbonCollection _ThisRibbonCollection;
+        
+        private static ThisFormRegionCollection _ThisFormRegionCollection;
 
         internal static ThisAddIn ThisAddIn
         {
@@ -76,6 +104,24 @@ namespace MELNORIX {
                 }
                 return _ThisFormRegionCollection;
             }
+        }
+    }
+    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
+    internal sealed partial class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase {
+        
+        internal ThisRibbonCollection(global::Microsoft.Office.Tools.Ribbon.RibbonFactory factory) : 
+                base(factory) {
+        }
+    }
+    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
+    internal sealed partial class ThisFormRegionCollection : Microsoft.Office.Tools.Outlook.FormRegionCollectionBase {
+        
+        public ThisFormRegionCollection(System.Collections.Generic.IList<Microsoft.Office.Tools.Outlook.IFormRegion> list) : 
+                base(list) {
         }
     }
 }

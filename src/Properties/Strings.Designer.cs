@@ -2165,5 +2165,17 @@ namespace MELNORIX.Properties {
                 return ResourceManager.GetString("UI_UserFeedback_TextBox", resourceCulture);
             }
         }
+        
+        public static string oaiexception_missinglocalfile {
+            get {
+                return ResourceManager.GetString("oaiexception_missinglocalfile", resourceCulture);
+            }
+        }
+        
+        public static string oaiexception_missingtempfile {
+            get {
+                return ResourceManager.GetString("oaiexception_missingtempfile", resourceCulture);
+            }
+        }
     }
 }

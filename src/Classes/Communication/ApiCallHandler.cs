@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
-using Dracoon.Crypto.Sdk;
 using MELNORIX.Classes.Exceptions;
 using MELNORIX.Classes.Utils;
 using MELNORIX.Properties;
@@ -28,7 +27,7 @@ namespace MELNORIX.Classes.Communication
 {
     internal class ApiCallHandler
     {
-        private static readonly ILog LOG = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly log4net.ILog LOG = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private DracoonClient dracoonClient;
         internal static ConnectionStatus connectionStatus = ConnectionStatus.NotLoggedIn;
         public enum ConnectionStatus

@@ -1,5 +1,4 @@
 using Dracoon.Instabrand;
-using Dracoon.Crypto.Sdk;
 using System;
 using System.Windows.Threading;
 using MELNORIX.Classes.Utils;

@@ -1,5 +1,3 @@
-using MELNORIX.Classes.Serializer;
-using MELNORIX.Classes.SettingsHandling;
 using MELNORIX.Classes.Utils;
 using log4net;
 using log4net.Repository.Hierarchy;

@@ -1,4 +1,3 @@
-using MELNORIX.Classes.Logging;
 using System;
 
 namespace MELNORIX.Classes.Exceptions

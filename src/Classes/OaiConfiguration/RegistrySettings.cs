@@ -16,14 +16,14 @@ namespace MELNORIX.Classes.OaiConfiguration {
         /// <summary>
         /// Reads one value; on any error the default is returned, marked as changeable by the user.
         /// </summary>
-        protected static RegistrySettingsEntry<T> ReadRegistryValue<T>(string registryField, bool decrypt, T defaultValue)
+        protected static RegistrySettingsEntry<T> ReadRegistryValue<T>(string registryField, bool protectAgainstRead = false, T defaultValue = default)
         {
             RegistrySettingsEntry<T> returnValue = new RegistrySettingsEntry<T>(defaultValue, true);
             try
             {
                 // Encrypted values are read only from the user key; policy overrides are never
                 // consulted for them.
-                if (decrypt)
+                if (protectAgainstRead)
                 {
                     string encryptedValue = Convert.ToString(Registry.GetValue(REGISTRY_SETTINGS_BASE_PATH, registryField, defaultValue));
                     if (!string.IsNullOrWhiteSpace(encryptedValue))
@@ -102,7 +102,7 @@ namespace MELNORIX.Classes.OaiConfiguration {
         /// Does nothing when the user may not change the setting, so policy-fixed values are never
         /// written to the user key.
         /// </summary>
-        protected static void TrySaveRegistryValue(string registryField, bool encrypt, object registryValue, bool isUserChangeAllowed, RegistryValueKind registryType)
+        protected static void TrySaveRegistryValue(string registryField, bool encrypt, object registryValue, bool isUserChangeAllowed, RegistryValueKind registryType = RegistryValueKind.Unknown)
         {
             try
             {
@@ -126,6 +126,16 @@ namespace MELNORIX.Classes.OaiConfiguration {
                 if(registryValue.GetType() == typeof(DateTime))
                 {
                     registryValue = ((DateTime)registryValue).Ticks;
+                }
+                if (registryType == RegistryValueKind.Unknown)
+                {
+                    Registry.SetValue(REGISTRY_SETTINGS_BASE_PATH, registryField, registryValue);
+                    return;
+                }
+                // A String kind takes the value as text (Mono's registry does not convert it).
+                if (registryType == RegistryValueKind.String)
+                {
+                    registryValue = Convert.ToString(registryValue, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 Registry.SetValue(REGISTRY_SETTINGS_BASE_PATH, registryField, registryValue, registryType);
 

@@ -106,6 +106,23 @@ namespace MELNORIX.Classes.OaiConfiguration
         BrandingSupportUrl,
         BrandingPrivacyUrl,
         BrandingImprintUrl,
-        BrandingLastCheckedForUpdates
+        BrandingLastCheckedForUpdates,
+        /// <summary>
+        /// Read only by the older ShareSettings and DEPRECATIONSettings classes.
+        /// </summary>
+        ShareSettingsLastClassification,
+        ShareSettingsExpirationEnabled,
+        ShareSettingsLastExpirationAfter,
+        ShareSettingsLastExpirationAfterChangedByRemoteServer,
+        ShareSettingsFileDeletionAfterShareExpiresEnabled,
+        ShareSettingsDownloadPasswordEnabled,
+        ShareSettingsLastDownloadPassword,
+        ShareSettingsInformCreatorViaMailEnabled,
+        ShareSettingsCurrentUploadTargetId,
+        ShareSettingsCurrentUploadTargetPath,
+        ShareSettingsCurrentUploadTargetIsEncrypted,
+        ShareSettingsDownUploadLimitEnabled,
+        ShareSettingsLastDownUploadLimit,
+        DEPRECATIONMigrateFromConfigFile
     }
 }

@@ -1,5 +1,6 @@
 namespace MELNORIX.Classes.OutlookHandling
 {
+    using MELNORIX.Classes.OaiConfiguration;
     using MELNORIX.Classes.Utils;
     using Dracoon.Sdk.Model;
     using Microsoft.Office.Interop.Outlook;
@@ -208,7 +209,7 @@ namespace MELNORIX.Classes.OutlookHandling
                 LimitDownladToCount = Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().LastDownUploadLimit.SettingValue;
                 InformCreatorViaMail = Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().InformCreatorViaMailEnabled.SettingValue;
                 // ULShare sets no classification here, so it stays 0.
-                Classification = (int)DataClassificationLevel.PUBLIC;
+                Classification = (int)RegistryClassification.Public;
             } else if (configType == DracoonConversionItemProperties.ConversionType.ULOnly)
             {
                 NodeId = Globals.ThisAddIn.RegistrySettings.GetULSettings().CurrentUploadTargetId.SettingValue;
@@ -222,7 +223,7 @@ namespace MELNORIX.Classes.OutlookHandling
                     // flag governs this.
                     DeleteAfterExpiration = true;
                 }
-                Classification = (int)DataClassificationLevel.PUBLIC;
+                Classification = (int)RegistryClassification.Public;
             } else if (configType == DracoonConversionItemProperties.ConversionType.MailBodyCrypto)
             {
                 NodeId = Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().UploadTargetId.SettingValue;
@@ -243,7 +244,7 @@ namespace MELNORIX.Classes.OutlookHandling
                 LimitDownload = Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().DownUploadLimitEnabled.SettingValue;
                 LimitDownladToCount = Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().LastDownUploadLimit.SettingValue;
                 InformCreatorViaMail = Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().InformCreatorEnabled.SettingValue;
-                Classification = (int)DataClassificationLevel.PUBLIC;
+                Classification = (int)RegistryClassification.Public;
             } else if(configType == DracoonConversionItemProperties.ConversionType.ULShare)
             {
                 NodeId = Globals.ThisAddIn.RegistrySettings.GetULShareSettings().CurrentUploadTargetId.SettingValue;

@@ -5,11 +5,6 @@ using System;
 
 namespace MELNORIX.Classes.OutlookHandling
 {
-    /// <summary>
-    /// Passes the closed wrapper itself, so one listener can tell which of several windows closed.
-    /// </summary>
-    delegate void InspectorWrapperClosedEventHandler(InspectorWrapper inspectorWrapper);
-
     class InspectorWrapper
     {
         #region Properies - class
@@ -23,7 +18,32 @@ namespace MELNORIX.Classes.OutlookHandling
         public Inspector Inspector { get; private set; }
         #endregion
 
+        /// <summary>
+        /// Watches the window until it closes.
+        /// </summary>
+        public InspectorWrapper(Inspector inspector)
+        {
+            LOG = LogManager.GetLogger(GetType());
+            Id = Guid.NewGuid();
+            Inspector = inspector;
+            ((InspectorEvents_10_Event)Inspector).Close += Inspector_Close;
+            ((InspectorEvents_10_Event)Inspector).AttachmentSelectionChange += Inspector_AttachmentSelectionChange;
+            Initialize();
+        }
+
         #region Event Handling
+        /// <summary>
+        /// Unhooks the window, lets the subclass clean up and tells the listener which window
+        /// closed. The add-in also calls it for the windows still open at shutdown.
+        /// </summary>
+        internal void Inspector_Close()
+        {
+            ((InspectorEvents_10_Event)Inspector).Close -= Inspector_Close;
+            ((InspectorEvents_10_Event)Inspector).AttachmentSelectionChange -= Inspector_AttachmentSelectionChange;
+            Close();
+            ClosedEventHandler?.Invoke(Id);
+        }
+
         private void Inspector_AttachmentSelectionChange()
         {
             // Refreshes only the add-in's attachments ribbon area, because a change in attachment

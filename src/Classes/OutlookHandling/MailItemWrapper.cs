@@ -1,6 +1,3 @@
-using MELNORIX.Classes.GroupAction;
-using MELNORIX.Collector;
-using MELNORIX.Ui.Windows;
 using Microsoft.Office.Interop.Outlook;
 
 namespace MELNORIX.Classes.OutlookHandling

@@ -1189,7 +1189,7 @@ namespace MELNORIX.Classes.OutlookHandling
                     {
                         // The personal decryption password is checked only when an encrypted item
                         // was flagged by AddConversionItem or by the policy paths.
-                        Classes.Utils.Util.CheckUserPersonalDecryptionPassword();
+                        Classes.Utils.Util.CheckUserPersonalDecryptionPassword(null);
                     }
 
                     // open upload process window
@@ -1635,8 +1635,8 @@ namespace MELNORIX.Classes.OutlookHandling
                             if (Classes.Utils.Util.ShowOwnerModalDialog(
                                     new WindowSettings(
                                         WindowSettings.WindowUsageTypes.DefineDLShareWithUploadSettings,
-                                        hasEncryptedItemInProcess: false,
-                                        hasEncryptedShareItemsInProcess: false)))
+                                        encryptedUploadsIncluded: false,
+                                        encryptedSharesIncluded: false)))
                             {
                                 // After the settings dialog, the new setting is built again from
                                 // the just-saved configuration.
@@ -1649,8 +1649,8 @@ namespace MELNORIX.Classes.OutlookHandling
                             if (Classes.Utils.Util.ShowOwnerModalDialog(
                                     new WindowSettings(
                                         WindowSettings.WindowUsageTypes.DefineUploadSettings,
-                                        hasEncryptedItemInProcess: false,
-                                        hasEncryptedShareItemsInProcess: false)))
+                                        encryptedUploadsIncluded: false,
+                                        encryptedSharesIncluded: false)))
                             {
                                 askUserForUploadTargetSetting = new DracoonShareSetting(DracoonConversionItemProperties.ConversionType.ULOnly);
                             }
@@ -1661,8 +1661,8 @@ namespace MELNORIX.Classes.OutlookHandling
                             if (Classes.Utils.Util.ShowOwnerModalDialog(
                                     new WindowSettings(
                                         WindowSettings.WindowUsageTypes.DefineMailBodyCryptoSettings,
-                                        hasEncryptedItemInProcess: false,
-                                        hasEncryptedShareItemsInProcess: false)))
+                                        encryptedUploadsIncluded: false,
+                                        encryptedSharesIncluded: false)))
                             {
                                 askUserForUploadTargetSetting = new DracoonShareSetting(DracoonConversionItemProperties.ConversionType.MailBodyCrypto);
                             }
@@ -1827,7 +1827,7 @@ namespace MELNORIX.Classes.OutlookHandling
                 // throws.
                 if (newShareSetting.UseDownloadPassword)
                 {
-                    int usage = (int)WindowPasswordInput.Usage.UploadShares;
+                    int usage = (int)WindowPasswordInput.Usage.SharePasswordWithoutEncryption;
                     string title = GetPasswordDialogTitle();
                     string infoMessage = GetPasswordDialogInfoMessage(false);
                     WindowPasswordInput customSetPasswordDialog = new WindowPasswordInput((WindowPasswordInput.Usage)usage, title, infoMessage);
@@ -1859,7 +1859,7 @@ namespace MELNORIX.Classes.OutlookHandling
                     )
                 {
 
-                    int usage = this._containsEncryptedShareItems ? (int)WindowPasswordInput.Usage.SSLDownloadShares : (int)WindowPasswordInput.Usage.UploadShares;
+                    int usage = this._containsEncryptedShareItems ? (int)WindowPasswordInput.Usage.SharePasswordWithEncryption : (int)WindowPasswordInput.Usage.SharePasswordWithoutEncryption;
                     string title = GetPasswordDialogTitle();
                     string infoMessage = GetPasswordDialogInfoMessage(this._containsEncryptedShareItems);
                     WindowPasswordInput customSetPasswordDialog = new WindowPasswordInput((WindowPasswordInput.Usage)usage, title, infoMessage);
@@ -1878,7 +1878,7 @@ namespace MELNORIX.Classes.OutlookHandling
                 // An enforced password overrides the user's earlier choice of no password.
                 if (optionsGeneral.EnforcePassword.SettingValue && !newShareSetting.UseDownloadPassword)
                 {
-                    int usage = this._containsEncryptedShareItems ? (int)WindowPasswordInput.Usage.SSLDownloadShares : (int)WindowPasswordInput.Usage.UploadShares;
+                    int usage = this._containsEncryptedShareItems ? (int)WindowPasswordInput.Usage.SharePasswordWithEncryption : (int)WindowPasswordInput.Usage.SharePasswordWithoutEncryption;
                     string title = GetPasswordDialogTitle();
                     string infoMessage = GetPasswordDialogInfoMessage(this._containsEncryptedShareItems);
                     WindowPasswordInput customSetPasswordDialog = new WindowPasswordInput((WindowPasswordInput.Usage)usage, title, infoMessage);
@@ -1896,7 +1896,7 @@ namespace MELNORIX.Classes.OutlookHandling
                 // as from policy defaults.
                 if (newShareSetting.UseDownloadPassword && string.IsNullOrWhiteSpace(newShareSetting.EncryptedDownloadPw))
                 {
-                    int usage = this._containsEncryptedShareItems ? (int)WindowPasswordInput.Usage.SSLDownloadShares : (int)WindowPasswordInput.Usage.UploadShares;
+                    int usage = this._containsEncryptedShareItems ? (int)WindowPasswordInput.Usage.SharePasswordWithEncryption : (int)WindowPasswordInput.Usage.SharePasswordWithoutEncryption;
                     string title = GetPasswordDialogTitle();
                     string infoMessage = GetPasswordDialogInfoMessage(this._containsEncryptedShareItems);
                     WindowPasswordInput customSetPasswordDialog = new WindowPasswordInput((WindowPasswordInput.Usage)usage, title, infoMessage);

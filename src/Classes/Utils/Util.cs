@@ -19,10 +19,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
-using MELNORIX.Classes.EncryptionHandling;
 using MELNORIX.Properties;
 using com.google.i18n.phonenumbers;
-using Dracoon.Crypto.Sdk;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
@@ -42,7 +40,7 @@ namespace MELNORIX.Classes.Utils
 
         public static string GetProductVersion()
         {
-            if (Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyInformationalVersionAttribute)) is AssemblyInformationalVersionAttribute attribute)
+            if (System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyInformationalVersionAttribute)) is AssemblyInformationalVersionAttribute attribute)
             {
                 return attribute.InformationalVersion;
             }
@@ -568,7 +566,7 @@ namespace MELNORIX.Classes.Utils
             Node createdUlUlShareHomeRoom = null;
 
             GetNodesFilter filterForHomeRoom = new GetNodesFilter();
-            filterForHomeRoom.AddNodeTypeFilter(NodeTypeFilterExtension.EqualTo(GetNodesFilter.Type, NodeType.ROOM).Build());
+            filterForHomeRoom.AddNodeTypeFilter(NodeTypeFilterExtension.EqualTo(GetNodesFilter.Type, NodeType.Room).Build());
             // The name filter matches on "contains", so the loop below still checks for an exact
             // name.
             filterForHomeRoom.AddNameFilter(NodeNameFilterExtension.Contains(GetNodesFilter.Name, Config.HOMEROOM_OAI_ROOT_NAME).Build());
@@ -590,7 +588,7 @@ namespace MELNORIX.Classes.Utils
             if (createdOaiRootHomeRoom != null)
             {
                 GetNodesFilter filter = new GetNodesFilter();
-                filter.AddNodeTypeFilter(NodeTypeFilterExtension.EqualTo(GetNodesFilter.Type, NodeType.ROOM).Build());
+                filter.AddNodeTypeFilter(NodeTypeFilterExtension.EqualTo(GetNodesFilter.Type, NodeType.Room).Build());
                 // Only rooms directly under the root room are scanned. Existing rooms are reused,
                 // so repeated calls create no duplicates.
                 foreach (Node subRoomNode in Globals.ThisAddIn.Api.GetNodes("RequestHomeRoomSubOAIRootNodes", createdOaiRootHomeRoom.Id, null, null, filter).Items)

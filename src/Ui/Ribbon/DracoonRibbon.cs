@@ -433,14 +433,14 @@ namespace MELNORIX.Ui.Ribbon
                     // Only files last updated by the signed-in login name are included, with the
                     // newest first because of the sort below.
                     searchLastUpdatedFilter.AddUpdatedByFilter(Dracoon.Sdk.Filter.UpdatedByFilterExtension.EqualTo(Dracoon.Sdk.Filter.SearchNodesFilter.UpdatedBy, Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().UserLoginName.SettingValue).Build());
-                    Dracoon.Sdk.Model.NodeList lastUpdatedNodeList = Globals.ThisAddIn.Api.SearchNodes("SearchLastUpdatedFileNodes", (long)0, (long)0, (long)8, "*", filter: searchLastUpdatedFilter, sort: Dracoon.Sdk.Sort.SearchNodesSort.UpdatedAt.Descending(), itemFields: null);
+                    Dracoon.Sdk.Model.NodeList lastUpdatedNodeList = Globals.ThisAddIn.Api.SearchNodes("SearchLastUpdatedFileNodes", (long)0, (long)0, (long)8, "*", filter: searchLastUpdatedFilter, sort: Dracoon.Sdk.Sort.SearchNodesSort.UpdatedAt.Descending());
 
                     var searchFavoritesFilter = new Dracoon.Sdk.Filter.SearchNodesFilter();
                     searchFavoritesFilter.AddNodeTypeFilter(Dracoon.Sdk.Filter.NodeTypeFilterExtension.EqualTo(Dracoon.Sdk.Filter.SearchNodesFilter.Type, Dracoon.Sdk.Model.NodeType.File).Build());
                     searchFavoritesFilter.AddIsFavoriteFilter(Dracoon.Sdk.Filter.NodeIsFavoriteFilterExtension.EqualTo(Dracoon.Sdk.Filter.SearchNodesFilter.IsFavorite, true).Build());
                     // Favourites are requested with the same arguments, but filtered by favourite
                     // flag and unsorted.
-                    Dracoon.Sdk.Model.NodeList favoritesNodeList = Globals.ThisAddIn.Api.SearchNodes("SearchFavoriteFiles", (long)0, (long)0, (long)8, "*", filter: searchFavoritesFilter, sort: null, itemFields: null);
+                    Dracoon.Sdk.Model.NodeList favoritesNodeList = Globals.ThisAddIn.Api.SearchNodes("SearchFavoriteFiles", (long)0, (long)0, (long)8, "*", filter: searchFavoritesFilter, sort: null);
 
                     // Both lists are built before the single assignment, so readers only ever see
                     // the old XML or the complete new XML.

@@ -1,6 +1,5 @@
 using MELNORIX.Classes;
 using MELNORIX.Classes.Communication;
-using MELNORIX.Classes.Settings;
 using MELNORIX.Classes.Utils;
 using MELNORIX.Properties;
 using MELNORIX.Ui.Ribbon;
@@ -139,7 +138,7 @@ namespace MELNORIX.Ui.UserControls
                 }
                 else
                 {
-                    string backendUrl = Util.CheckAndConvertUriIfNecessary(Globals.ThisAddIn.RegistrySettings.GetServerSettings().TargetServer.SettingValue);
+                    Uri backendUrl = Util.CheckAndConvertUriIfNecessary(Globals.ThisAddIn.RegistrySettings.GetServerSettings().TargetServer.SettingValue);
 
                     if (Util.ShowOwnerModalDialog<WindowOAuthLogin>(new WindowOAuthLogin(backendUrl, null), null))
                     {

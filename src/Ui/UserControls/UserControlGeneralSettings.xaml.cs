@@ -114,8 +114,8 @@ namespace MELNORIX.Ui.UserControls
             // Converts kilobytes back to bytes, e.g. 5 becomes 5120. This throws if the spinner
             // value is null.
             Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().FileSizeDependencySize.SettingValue = UpDown_AutoshareAlwaysShareSize.Value.Value * 1024;
-            Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertIntoMailPosition.SettingValue = RadioButton_ShareLinkInsertAtCursor.IsChecked.Value ? OaiConfiguration.InsertIntoMailPositionTypes.Cursor : OaiConfiguration.InsertIntoMailPositionTypes.BeginningOfMail;
-            Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().MobileNumberHandling.SettingValue = RadioButton_MobileSaveInOutlook.IsChecked.Value ? OaiConfiguration.MobileNumberHandlingTypes.SaveInOutlook : OaiConfiguration.MobileNumberHandlingTypes.NeverSave;
+            Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertIntoMailPosition.SettingValue = RadioButton_ShareLinkInsertAtCursor.IsChecked.Value ? OaiConfiguration.InsertIntoMailPositionTypes.CurrentCursorPosition : OaiConfiguration.InsertIntoMailPositionTypes.BeginningOfMail;
+            Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().MobileNumberHandling.SettingValue = RadioButton_MobileSaveInOutlook.IsChecked.Value ? OaiConfiguration.MobileNumberHandlingTypes.SaveToOutlook : OaiConfiguration.MobileNumberHandlingTypes.NeverSave;
             // The cast throws if no style is selected.
             Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertLinkStyle.SettingValue = (OaiConfiguration.InsertLinkStyleTypes)ComboBox_ShareLinkStyle.SelectedValue;
             // All values are written even when a policy locks the option, so a locked option keeps

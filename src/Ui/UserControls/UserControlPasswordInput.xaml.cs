@@ -10,12 +10,9 @@ using System.Windows.Threading;
 using MELNORIX.Classes;
 using MELNORIX.Classes.Communication;
 using MELNORIX.Classes.Exceptions;
-using MELNORIX.Classes.RegisterySettings;
 using MELNORIX.Classes.Utils;
-using MELNORIX.Classes.Windows;
 using MELNORIX.Ui.WindowControls;
 using MELNORIX.Properties;
-using MELNORIX.Ui.VstoMenu;
 
 namespace MELNORIX.Ui.UserControls
 {

@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using MELNORIX.Classes.RegisterySettings;
 using MELNORIX.Classes.Utils;
-using MELNORIX.Classes.Windows;
 using MELNORIX.Properties;
 using MELNORIX.Ui.WindowControls;
 

@@ -1,7 +1,5 @@
 using MELNORIX.Classes;
 using MELNORIX.Classes.Exceptions;
-using MELNORIX.Classes.FileHandling;
-using MELNORIX.Classes.FileHandling.Abstract;
 using MELNORIX.Classes.OaiConfiguration;
 using MELNORIX.Classes.OutlookHandling;
 using MELNORIX.Classes.Utils;

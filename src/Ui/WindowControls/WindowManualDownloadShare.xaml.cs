@@ -59,7 +59,7 @@ namespace MELNORIX.Ui.WindowControls
                 } else
                 {
                     dlShareSettings = new UserControlDLShareWithUploadSettings(HasEncryptedUploads, HasEncryptedShares,
-                        UserControlDLShareWithUploadSettings.UsageCase.AlwaysAskSettings, includeUploadSection, previousSettings: false, false, true, true, true);
+                        UserControlDLShareWithUploadSettings.UsageCase.AlwaysAskSettings, includeUploadSection, false, true, true, true);
                     this.Content.Children.Add(dlShareSettings);
                 }
             }

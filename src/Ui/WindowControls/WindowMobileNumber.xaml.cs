@@ -58,9 +58,9 @@ namespace MELNORIX.Ui.WindowControls
         {
             try
             {
-                // Contacts are only written when the options say SaveToContact; any failure is
+                // Contacts are only written when the options say SaveToOutlook; any failure is
                 // swallowed so sending is never blocked.
-                if (Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().MobileNumberHandling.SettingValue == Classes.RegistrySettings.Enums.MobileNumberHandling.SaveToContact)
+                if (Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().MobileNumberHandling.SettingValue == Classes.OaiConfiguration.MobileNumberHandlingTypes.SaveToOutlook)
                 {
                     SaveMobileNumberToOutlookContactsOrExchange(currentRecipient);
                 }

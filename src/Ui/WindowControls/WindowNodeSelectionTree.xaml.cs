@@ -1,5 +1,4 @@
 using MELNORIX.Classes;
-using MELNORIX.Classes.Api;
 using MELNORIX.Classes.Exceptions;
 using MELNORIX.Classes.Utils;
 using MELNORIX.Ui.UiModels;
@@ -988,27 +987,27 @@ namespace MELNORIX.Ui.WindowControls
                     {
                         if (instanceUsage == UsageType.DLShareWithUpload || instanceUsage == UsageType.ULOnly || instanceUsage == UsageType.MailBodyCrypto)
                         {
-                            UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, dialogMode: false, errorText: Properties.Strings.ApiError_4101_short);
+                            UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, false, Properties.Strings.ApiError_4101_short);
                             return;
                         }
                     }
                     if (!selectedNode.Permissions.ManageUploadShare && instanceUsage == UsageType.ULShare)
                     {
-                        UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, dialogMode: false, errorText: Properties.Strings.ApiError_4101_short);
+                        UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, false, Properties.Strings.ApiError_4101_short);
                         return;
                     }
                     if (!selectedNode.Permissions.ManageDownloadShare)
                     {
                         if (instanceUsage == UsageType.DLShareOnly || instanceUsage == UsageType.DLShareWithUpload || instanceUsage == UsageType.MailBodyCrypto)
                         {
-                            UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, dialogMode: false, errorText: Properties.Strings.ApiError_4101_short);
+                            UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, false, Properties.Strings.ApiError_4101_short);
                             return;
                         }
                     }
                     // IsEncrypted.Value throws if the node carries no encryption flag.
                     if (!selectedNode.IsEncrypted.Value && instanceUsage == UsageType.MailBodyCrypto)
                     {
-                        UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, dialogMode: false, errorText: Properties.Strings.AddInError_UndefinedUploadTarget_MailBodyCrypto);
+                        UiUtil.SetErrorInfo(TextBlock_Selected_Error, Border_UploadTarget, false, Properties.Strings.AddInError_UndefinedUploadTarget_MailBodyCrypto);
                         return;
                     }
                 }

@@ -21,7 +21,7 @@ namespace MELNORIX.Ui.WindowControls
         private string presetServerVersion = null;
         private string currentAuthState = null;
 
-        public WindowOAuthLogin(Uri currentSetSdsServer, string serverVersion)
+        public WindowOAuthLogin(Uri currentSetSdsServer, string serverVersion = null)
         {
             this.currentSetDracoonServer = currentSetSdsServer;
             this.presetServerVersion = serverVersion;

@@ -1,5 +1,4 @@
 using MELNORIX.Classes;
-using MELNORIX.Classes.CustomExtensions;
 using MELNORIX.Classes.Exceptions;
 using MELNORIX.Classes.Utils;
 using MELNORIX.Ui.UserControls;

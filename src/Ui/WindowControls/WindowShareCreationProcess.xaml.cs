@@ -12,7 +12,7 @@ namespace MELNORIX.Ui.WindowControls
     /// <summary>
     /// Interaction logic for WindowShareCreationProcess.xaml
     /// </summary>
-    public partial class WindowShareCreationProcess : Window, UiModels.IView
+    public partial class WindowShareCreationProcess : Window, IView
     {
         public WindowShareCreationProcess(List<DracoonConversionItemProperties> conversions, OutlookItemContainer outlookItem)
         {

@@ -657,7 +657,7 @@ namespace MELNORIX.Ui.WindowControls
 
                 // The offset is the grid's current item count. Limit is left to the Api default,
                 // and the current sort is kept so appended pages continue the same order.
-                Globals.ThisAddIn.Api.GetDownloadShares("RequestDownloadShares", DataGrid_DLShares.Items.Count, filter: filter, sortBy: currentDLShareSorting, callback: downloadShareListTask);
+                Globals.ThisAddIn.Api.GetDownloadShares("RequestDownloadShares", DataGrid_DLShares.Items.Count, filter: filter, sort: currentDLShareSorting, callback: downloadShareListTask);
             }
         }
 
@@ -719,7 +719,7 @@ namespace MELNORIX.Ui.WindowControls
 
                 Action<object> downloadShareListTask = (result) => UploadShareListCallback(result);
 
-                Globals.ThisAddIn.Api.GetUploadShares("RequestUploadShares", DataGrid_ULShares.Items.Count, filter: filter, sortBy: currentULShareSorting, callback: downloadShareListTask);
+                Globals.ThisAddIn.Api.GetUploadShares("RequestUploadShares", DataGrid_ULShares.Items.Count, filter: filter, sort: currentULShareSorting, callback: downloadShareListTask);
             }
         }
 

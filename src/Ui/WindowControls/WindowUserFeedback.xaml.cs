@@ -1,8 +1,6 @@
 using MELNORIX.Classes;
 using MELNORIX.Classes.Communication;
-using MELNORIX.Classes.Configurations;
 using MELNORIX.Classes.Utils;
-using MELNORIX.Dracoon;
 using MELNORIX.Properties;
 using log4net;
 using Newtonsoft.Json;

@@ -302,7 +302,7 @@ namespace MELNORIX.Ui.UiModels.ViewModels
 
                 switch (_processProperties.Type)
                 {
-                    case DracoonConversionItemProperties.ConversionType.Upload:
+                    case DracoonConversionItemProperties.ConversionType.ULOnly:
 
                         UploadFile();
                         // Upload reports per-byte progress through OnRunning, so only the

@@ -185,7 +185,7 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                 // Every task gets the same share of the bar: one step larger than the biggest
                 // upload. Example: uploads of 500 and 2000 bytes give a step of 2001, and three
                 // conversions give a maximum of 6003.
-                if ((conversion.Type == DracoonConversionItemProperties.ConversionType.DLShareWithUpload || conversion.Type == DracoonConversionItemProperties.ConversionType.Upload) && (conversion.FileSize > _progressStepSize))
+                if ((conversion.Type == DracoonConversionItemProperties.ConversionType.DLShareWithUpload || conversion.Type == DracoonConversionItemProperties.ConversionType.ULOnly) && (conversion.FileSize > _progressStepSize))
                 {
                     _progressStepSize = conversion.FileSize + 1;
                 }
