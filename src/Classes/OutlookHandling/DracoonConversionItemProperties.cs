@@ -119,9 +119,12 @@ namespace MELNORIX.Classes.OutlookHandling
         public bool Expires { get; set; }
         [JsonProperty("expirationDate", NullValueHandling = NullValueHandling.Ignore)]
         public DateTime? ExpirationDate { get; set; }
+        /// <summary>
+        /// Download shares keep their date too, or it would be rebuilt from the registry on read.
+        /// </summary>
         public bool ShouldSerializeExpirationDate()
         {
-            return ConfigType == DracoonConversionItemProperties.ConversionType.ULShare;
+            return ConfigType == DracoonConversionItemProperties.ConversionType.ULShare || ConfigType == DracoonConversionItemProperties.ConversionType.DLShare;
         }
         public bool DeleteAfterExpiration { get; set; }
         public bool ShouldSerializeDeleteAfterExpiration()

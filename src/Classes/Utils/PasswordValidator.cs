@@ -236,17 +236,18 @@ namespace MELNORIX.Classes.Utils
 
             var causes = new List<PasswordValidationException.PasswordValidationCause>(3);
             var lowerPassword = password.ToLower();
-            // Comparisons are lowercase containment checks, so an empty name or mail in the
-            // account matches every password.
-            if (lowerPassword.Contains(_user.Email.ToLower()))
+            // Comparisons are lowercase containment checks; a blank name or mail in the account
+            // takes no part, as it would be contained in every password.
+            bool ContainsUserInfo(string userInfo) => !string.IsNullOrWhiteSpace(userInfo) && lowerPassword.Contains(userInfo.ToLower());
+            if (ContainsUserInfo(_user.Email))
             {
                 causes.Add(PasswordValidationException.PasswordValidationCause.UserInfoRejectionMail);
             }
-            if (lowerPassword.Contains(_user.FirstName.ToLower()) || lowerPassword.Contains(_user.LastName.ToLower()))
+            if (ContainsUserInfo(_user.FirstName) || ContainsUserInfo(_user.LastName))
             {
                 causes.Add(PasswordValidationException.PasswordValidationCause.UserInfoRejectionName);
             }
-            if (lowerPassword.Contains(_user.UserName.ToLower()))
+            if (ContainsUserInfo(_user.UserName))
             {
                 causes.Add(PasswordValidationException.PasswordValidationCause.UserInfoRejectionUserName);
             }

@@ -344,7 +344,8 @@ namespace MELNORIX.Ui.Ribbon
                     NodeId = searchItem.Id,
                     NodeName = searchItem.Name,
                     NodeIsEncrypted = searchItem.IsEncrypted.Value,
-                    ParentPath = parentPath
+                    ParentPath = parentPath,
+                    Expiration = searchItem.ExpireAt
                 };
 
                 // The tag carries the node data as Base64 of UTF-8 JSON. The Base64 alphabet has
@@ -402,7 +403,8 @@ namespace MELNORIX.Ui.Ribbon
                     NodeId = searchItem.Id,
                     NodeName = searchItem.Name,
                     NodeIsEncrypted = searchItem.IsEncrypted.Value,
-                    ParentPath = parentPath
+                    ParentPath = parentPath,
+                    Expiration = searchItem.ExpireAt
                 };
 
                 string encodedTagInformation = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(dynamicMenuTag)));
@@ -457,14 +459,13 @@ namespace MELNORIX.Ui.Ribbon
         /// <summary>
         /// Office calls this each time the dynamic menu opens. It immediately returns the XML from
         /// the previous load (the "Laden..." placeholder the very first time) and starts a new load
-        /// in the background. Any status other than the enum's default value counts as connected
-        /// here.
+        /// in the background, but only while the user is logged in.
         /// </summary>
         public String GetDynamicMenuContent(Office.IRibbonControl callerControl)
         {
             try
             {
-                if(ApiCallHandler.connectionStatus != default(ApiCallHandler.ConnectionStatus))
+                if(ApiCallHandler.connectionStatus == ApiCallHandler.ConnectionStatus.LoggedIn)
                 {
                     StartLoadingDynamicMenuItems();
                     return currentDynamicMenuXML;
@@ -1155,8 +1156,12 @@ namespace MELNORIX.Ui.Ribbon
 
                     // Attachments are removed only after the loop ends. Removing them inside the
                     // loop would shift the 1-based indices of the selection while `context[i]` is
-                    // still being read.
-                    outlookItemContainer.RemoveAttachmentsFromOutlookItem(foundEmbeddedAttachmentsToRemove.ToArray());
+                    // still being read. They go one per call and the last first, as each removal
+                    // renumbers the ones after it.
+                    foreach (Attachment attachment in foundEmbeddedAttachmentsToRemove.OrderByDescending(a => a.Index))
+                    {
+                        outlookItemContainer.RemoveAttachmentsFromOutlookItem(attachment);
+                    }
                 }
 
                 if (uploadOnly || outlookItemContainer.IsInstantDataspaceConversionRequired())

@@ -344,10 +344,11 @@ namespace MELNORIX.Ui.UserControls
                 // An encrypted target needs an encrypted-share password. The password field of the
                 // general settings control in the same WindowSettings is switched as well, so both
                 // fields follow the selected target. When this control is hosted in another
-                // window, only its own field is changed.
+                // window, or the general settings page was not opened, only its own field is
+                // changed.
                 Control_PasswordWithOption.Control_PasswordInput.SetUsage(UserControlPasswordInput.Usage.EncryptedSharePassword);
                 WindowSettings windowSettings = Window.GetWindow(this) as WindowSettings;
-                if (windowSettings != null)
+                if (windowSettings?.generalSettingsControl != null)
                 {
                     windowSettings.generalSettingsControl.Control_PasswordWithOption.Control_PasswordInput.SetUsage(UserControlPasswordInput.Usage.EncryptedSharePassword);
                 }
@@ -356,7 +357,7 @@ namespace MELNORIX.Ui.UserControls
             {
                 Control_PasswordWithOption.Control_PasswordInput.SetUsage(UserControlPasswordInput.Usage.SharePassword);
                 WindowSettings windowSettings = Window.GetWindow(this) as WindowSettings;
-                if (windowSettings != null)
+                if (windowSettings?.generalSettingsControl != null)
                 {
                     windowSettings.generalSettingsControl.Control_PasswordWithOption.Control_PasswordInput.SetUsage(UserControlPasswordInput.Usage.SharePassword);
                 }

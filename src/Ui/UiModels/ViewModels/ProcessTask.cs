@@ -350,8 +350,13 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                         // and info text are then written into the empty body.
                         document.Range().Delete();
 
-                        // Remove attachments before doing an upload
-                        _outlookItem.RemoveAttachmentsFromOutlookItem();
+                        // Remove attachments before doing an upload, one per call and the last first,
+                        // as each removal renumbers the ones after it
+                        var attachments = _outlookItem.SelectAllItemAttachments();
+                        for (int index = attachments.Count; index >= 1; index--)
+                        {
+                            _outlookItem.RemoveAttachmentsFromOutlookItem(attachments[index]);
+                        }
                         UploadFile();
 
                         _outlookItem.RemoveItemProperty(_processProperties);
