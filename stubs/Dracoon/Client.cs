@@ -33,12 +33,7 @@ namespace Dracoon.Sdk
 
     public class DracoonHttpConfig
     {
-        public DracoonHttpConfig(bool retryEnabled, int connectionTimeout, int readWriteTimeout, IWebProxy webProxy, string userAgent, int chunkSize)
-        {
-            UserAgent = userAgent;
-        }
-
-        public string UserAgent { get; }
+        public DracoonHttpConfig(bool retryEnabled, int connectionTimeout, int readWriteTimeout, IWebProxy webProxy, string userAgent, int chunkSize) { }
     }
 
     public class DracoonAuth
@@ -264,17 +259,18 @@ namespace Dracoon.Sdk
             this.client = client;
         }
 
-        private static DownloadShare ToDownloadShare(StoreShare s) => new DownloadShare
+        private static T ToShare<T>(StoreShare s) where T : Share, new() => new T
         {
-            ShareId = s.ShareId, NodeId = s.NodeId, Name = s.Name, AccessKey = s.AccessKey, Notes = s.Notes,
-            CreatedAt = s.CreatedAt, ExpireAt = s.ExpireAt, IsProtected = s.IsProtected, IsEncrypted = s.IsEncrypted
-        };
-
-        private static UploadShare ToUploadShare(StoreShare s) => new UploadShare
-        {
-            ShareId = s.ShareId, NodeId = s.NodeId, Name = s.Name, AccessKey = s.AccessKey, Notes = s.Notes,
+            ShareId = s.ShareId, Name = s.Name, AccessKey = s.AccessKey, Notes = s.Notes,
             CreatedAt = s.CreatedAt, ExpireAt = s.ExpireAt, IsProtected = s.IsProtected
         };
+
+        private static DownloadShare ToDownloadShare(StoreShare s)
+        {
+            DownloadShare share = ToShare<DownloadShare>(s);
+            share.IsEncrypted = s.IsEncrypted;
+            return share;
+        }
 
         private static List<StoreShare> Select(List<StoreShare> shares, List<UserIdFilter> userFilters, List<NodeNameFilter> nameFilters, SharesSort sort, long? offset, long? limit, out long total)
         {
@@ -299,7 +295,7 @@ namespace Dracoon.Sdk
             return client.Call(data =>
             {
                 List<StoreShare> page = Select(data.UploadShares, filter?.UserIdFilters ?? new List<UserIdFilter>(), filter?.NameFilters ?? new List<NodeNameFilter>(), sort, offset, limit, out long total);
-                return new UploadShareList { Items = page.Select(ToUploadShare).ToList(), Offset = offset ?? 0, Limit = limit ?? 0, Total = total };
+                return new UploadShareList { Items = page.Select(ToShare<UploadShare>).ToList(), Offset = offset ?? 0, Limit = limit ?? 0, Total = total };
             });
         }
 
@@ -338,7 +334,7 @@ namespace Dracoon.Sdk
             return client.Call(data =>
             {
                 StoreNode target = client.Store.FindNode(data, client.Store.FindContainer(data, request.NodeId) ?? 0);
-                return ToUploadShare(AddShare(data, data.UploadShares, target, request.Name, request.Notes, request.Expiration, request.AccessPassword, request.SmsRecipients));
+                return ToShare<UploadShare>(AddShare(data, data.UploadShares, target, request.Name, request.Notes, request.Expiration, request.AccessPassword, request.SmsRecipients));
             });
         }
 
@@ -492,29 +488,20 @@ namespace Dracoon.Sdk
             this.client = client;
         }
 
-        private static CharacterPolicies ToCharacterPolicies(StorePasswordPolicy policy) =>
-            new CharacterPolicies { PredefinedCharacterSets = policy.CharacterSets.Select(t => new PasswordCharacterSet { Type = t }).ToList() };
-
-        public PasswordSharePolicies GetSharesPasswordPolicies()
+        private T ToPolicies<T>(StorePasswordPolicy policy) where T : PasswordPolicies, new()
         {
             client.Authorize();
-            StorePasswordPolicy policy = client.Store.Settings.SharePasswordPolicy;
-            return new PasswordSharePolicies
+            return new T
             {
-                MinimumPasswordLength = policy.MinimumPasswordLength, CharacterPolicies = ToCharacterPolicies(policy),
-                RejectOwnUserInfo = policy.RejectOwnUserInfo, RejectKeyboardPatterns = policy.RejectKeyboardPatterns
+                MinimumPasswordLength = policy.MinimumPasswordLength,
+                CharacterPolicies = new CharacterPolicies { PredefinedCharacterSets = policy.CharacterSets.Select(t => new PasswordCharacterSet { Type = t }).ToList() },
+                RejectOwnUserInfo = policy.RejectOwnUserInfo,
+                RejectKeyboardPatterns = policy.RejectKeyboardPatterns
             };
         }
 
-        public PasswordEncryptionPolicies GetEncryptionPasswordPolicies()
-        {
-            client.Authorize();
-            StorePasswordPolicy policy = client.Store.Settings.EncryptionPasswordPolicy;
-            return new PasswordEncryptionPolicies
-            {
-                MinimumPasswordLength = policy.MinimumPasswordLength, CharacterPolicies = ToCharacterPolicies(policy),
-                RejectOwnUserInfo = policy.RejectOwnUserInfo, RejectKeyboardPatterns = policy.RejectKeyboardPatterns
-            };
-        }
+        public PasswordSharePolicies GetSharesPasswordPolicies() => ToPolicies<PasswordSharePolicies>(client.Store.Settings.SharePasswordPolicy);
+
+        public PasswordEncryptionPolicies GetEncryptionPasswordPolicies() => ToPolicies<PasswordEncryptionPolicies>(client.Store.Settings.EncryptionPasswordPolicy);
     }
 }

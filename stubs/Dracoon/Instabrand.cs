@@ -8,17 +8,8 @@ using Dracoon.Sdk;
 
 namespace Dracoon.Instabrand.Interfaces
 {
-    public interface ILog
-    {
-        void Debug(string tag, string message);
-        void Debug(string tag, string message, Exception e);
-        void Info(string tag, string message);
-        void Info(string tag, string message, Exception e);
-        void Warn(string tag, string message);
-        void Warn(string tag, string message, Exception e);
-        void Error(string tag, string message);
-        void Error(string tag, string message, Exception e);
-    }
+    /// <summary>The branding client logs through the same calls as the SDK.</summary>
+    public interface ILog : Dracoon.Sdk.ILog { }
 }
 
 namespace Dracoon.Instabrand.Model

@@ -68,13 +68,7 @@ namespace Dracoon.Sdk.Model
         public long? BranchVersion { get; set; }
     }
 
-    public class NodeList
-    {
-        public List<Node> Items { get; set; }
-        public long Offset { get; set; }
-        public long Limit { get; set; }
-        public long Total { get; set; }
-    }
+    public class NodeList : ItemList<Node> { }
 
     public class UserAccount
     {
@@ -99,46 +93,35 @@ namespace Dracoon.Sdk.Model
         public bool IsCustomAvatar { get; set; }
     }
 
-    public class DownloadShare
+    public abstract class Share
     {
         public long ShareId { get; set; }
-        public long NodeId { get; set; }
         public string Name { get; set; }
         public string AccessKey { get; set; }
         public string Notes { get; set; }
         public DateTime CreatedAt { get; set; }
         public DateTime? ExpireAt { get; set; }
         public bool IsProtected { get; set; }
+    }
+
+    public class DownloadShare : Share
+    {
         public bool IsEncrypted { get; set; }
     }
 
-    public class UploadShare
-    {
-        public long ShareId { get; set; }
-        public long NodeId { get; set; }
-        public string Name { get; set; }
-        public string AccessKey { get; set; }
-        public string Notes { get; set; }
-        public DateTime CreatedAt { get; set; }
-        public DateTime? ExpireAt { get; set; }
-        public bool IsProtected { get; set; }
-    }
+    public class UploadShare : Share { }
 
-    public class DownloadShareList
+    public class ItemList<T>
     {
-        public List<DownloadShare> Items { get; set; }
+        public List<T> Items { get; set; }
         public long Offset { get; set; }
         public long Limit { get; set; }
         public long Total { get; set; }
     }
 
-    public class UploadShareList
-    {
-        public List<UploadShare> Items { get; set; }
-        public long Offset { get; set; }
-        public long Limit { get; set; }
-        public long Total { get; set; }
-    }
+    public class DownloadShareList : ItemList<DownloadShare> { }
+
+    public class UploadShareList : ItemList<UploadShare> { }
 
     public class CreateDownloadShareRequest
     {
@@ -148,7 +131,6 @@ namespace Dracoon.Sdk.Model
         }
 
         public long NodeId { get; }
-        public string Name { get; set; }
         public string Notes { get; set; }
         public bool NotifyCreator { get; set; }
         public DateTime? Expiration { get; set; }
@@ -262,7 +244,7 @@ namespace Dracoon.Sdk.Model
         public List<PasswordCharacterSet> PredefinedCharacterSets { get; set; }
     }
 
-    public class PasswordSharePolicies
+    public abstract class PasswordPolicies
     {
         public int MinimumPasswordLength { get; set; }
         public CharacterPolicies CharacterPolicies { get; set; }
@@ -270,11 +252,7 @@ namespace Dracoon.Sdk.Model
         public bool RejectKeyboardPatterns { get; set; }
     }
 
-    public class PasswordEncryptionPolicies
-    {
-        public int MinimumPasswordLength { get; set; }
-        public CharacterPolicies CharacterPolicies { get; set; }
-        public bool RejectOwnUserInfo { get; set; }
-        public bool RejectKeyboardPatterns { get; set; }
-    }
+    public class PasswordSharePolicies : PasswordPolicies { }
+
+    public class PasswordEncryptionPolicies : PasswordPolicies { }
 }
