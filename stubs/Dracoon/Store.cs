@@ -176,6 +176,11 @@ namespace Dracoon.Sdk
         {
             Update(data =>
             {
+                // Calls on several threads may share one sign-in; its code is exchanged once.
+                if (auth.AccessToken != null)
+                {
+                    return true;
+                }
                 if (string.IsNullOrEmpty(auth.AuthorizationCode) || data.UsedCodes.Contains(auth.AuthorizationCode))
                 {
                     throw new DracoonApiException(DracoonApiCode.AUTH_UNAUTHORIZED);
