@@ -102,6 +102,8 @@ namespace Dracoon.Sdk
         private static readonly Dictionary<string, object> Locks = new Dictionary<string, object>();
         private readonly string folder;
         private readonly object storeLock;
+        private StoreSettings cachedSettings;
+        private DateTime cachedSettingsChanged;
 
         internal Store(Uri serverUri)
         {
@@ -135,7 +137,14 @@ namespace Dracoon.Sdk
                         Directory.CreateDirectory(folder);
                         File.WriteAllText(path, JsonConvert.SerializeObject(new StoreSettings(), Formatting.Indented));
                     }
-                    return JsonConvert.DeserializeObject<StoreSettings>(File.ReadAllText(path));
+                    // Read again only when someone changed the file, not once per node answered.
+                    DateTime changed = File.GetLastWriteTimeUtc(path);
+                    if (cachedSettings == null || changed != cachedSettingsChanged)
+                    {
+                        cachedSettings = JsonConvert.DeserializeObject<StoreSettings>(File.ReadAllText(path));
+                        cachedSettingsChanged = changed;
+                    }
+                    return cachedSettings;
                 }
             }
         }

@@ -115,10 +115,10 @@ namespace MELNORIX.Classes.Utils
         /// </summary>
         internal static void LoadUserAvatar(int size, Action<Image> callback)
         {
-            Bitmap defaultAvatar = GenerateColoredBitmapFromSvgBytes(Util.GenerateSvgColorDict(Config.COLOR_DARK_GREY), Properties.Resources.ico_section_account, size);
+            Bitmap DefaultAvatar() => GenerateColoredBitmapFromSvgBytes(Util.GenerateSvgColorDict(Config.COLOR_DARK_GREY), Properties.Resources.ico_section_account, size);
             if (Communication.ApiCallHandler.connectionStatus != Communication.ApiCallHandler.ConnectionStatus.LoggedIn)
             {
-                callback(defaultAvatar);
+                callback(DefaultAvatar());
                 return;
             }
             string avatarFile = Path.Combine(Config.AVATAR_PATH, Config.AVATAR_USER_FILE);
@@ -127,7 +127,7 @@ namespace MELNORIX.Classes.Utils
             {
                 if (!(infoResult is Dracoon.Sdk.Model.AvatarInfo avatarInfo))
                 {
-                    callback(defaultAvatar);
+                    callback(DefaultAvatar());
                     return;
                 }
                 if (avatarInfo.AvatarUuid == userSettings.AvatarUuid.SettingValue && File.Exists(avatarFile))
@@ -142,7 +142,7 @@ namespace MELNORIX.Classes.Utils
                 {
                     if (!(avatarResult is Image avatar))
                     {
-                        callback(defaultAvatar);
+                        callback(DefaultAvatar());
                         return;
                     }
                     try
