@@ -1,9 +1,10 @@
 // Replacement for the file-sharing server's client SDK (Dracoon.Sdk): the client, its sign-in and
 // the Nodes, Shares, Account and Server calls the add-in makes, each answered from the store on disk
 // (Store.cs). The add-in finds these methods by reflection with their exact parameter types, so
-// they are public instance methods. Sign-in is a plain stand-in: any authorization code is accepted
-// once and exchanged for tokens that the store issues; a client whose tokens the store doesn't know
-// gets an auth error. Client-side encryption is not rebuilt: files are stored as they are.
+// they are public instance methods. Sign-in is a plain stand-in: the authorization URL is already the
+// callback with a fresh code, and any authorization code is accepted once and exchanged for tokens
+// that the store issues; a client whose tokens the store doesn't know gets an auth error.
+// Client-side encryption is not rebuilt: files are stored as they are.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -58,10 +59,13 @@ namespace Dracoon.Sdk
 
     public static class OAuthHelper
     {
+        /// <summary>
+        /// No sign-in page is served: the user counts as signed in at once, so this is already the
+        /// server's redirect to the callback, with a fresh authorization code and the given state.
+        /// </summary>
         public static Uri CreateAuthorizationUrl(Uri serverUri, string clientId, string state, string userAgentInfo = null)
         {
-            return new Uri(serverUri, "/oauth/authorize?response_type=code&client_id=" + Uri.EscapeDataString(clientId) +
-                "&state=" + Uri.EscapeDataString(state) + "&redirect_uri=" + Uri.EscapeDataString(new Uri(serverUri, "/oauth/callback").ToString()));
+            return new Uri(serverUri, "/oauth/callback?code=" + Store.RandomKey(24) + "&state=" + Uri.EscapeDataString(state));
         }
 
         public static string ExtractAuthorizationStateFromUri(Uri uri) => HttpUtility.ParseQueryString(uri.Query)["state"];

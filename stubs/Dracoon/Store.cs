@@ -101,6 +101,7 @@ namespace Dracoon.Sdk
     {
         private static readonly Dictionary<string, object> Locks = new Dictionary<string, object>();
         private readonly string folder;
+        private readonly string serverAddress;
         private readonly object storeLock;
         private StoreSettings cachedSettings;
         private DateTime cachedSettingsChanged;
@@ -112,6 +113,7 @@ namespace Dracoon.Sdk
             {
                 root = Path.Combine(Path.GetTempPath(), "melnorix-server");
             }
+            serverAddress = serverUri.GetLeftPart(UriPartial.Authority);
             folder = Path.Combine(root, serverUri.IsDefaultPort ? serverUri.Host : serverUri.Host + "_" + serverUri.Port);
             lock (Locks)
             {
@@ -135,7 +137,11 @@ namespace Dracoon.Sdk
                     if (!File.Exists(path))
                     {
                         Directory.CreateDirectory(folder);
-                        File.WriteAllText(path, JsonConvert.SerializeObject(new StoreSettings(), Formatting.Indented));
+                        var defaults = new StoreSettings();
+                        defaults.Branding.SupportUrl = serverAddress + "/support";
+                        defaults.Branding.ImprintUrl = serverAddress + "/imprint";
+                        defaults.Branding.PrivacyUrl = serverAddress + "/privacy";
+                        File.WriteAllText(path, JsonConvert.SerializeObject(defaults, Formatting.Indented));
                     }
                     // Read again only when someone changed the file, not once per node answered.
                     DateTime changed = File.GetLastWriteTimeUtc(path);

@@ -39,7 +39,9 @@ namespace MELNORIX.Tests
         [Fact]
         public void SignInWithAnAuthorizationCodeKeepsTheTokensForTheNextStart()
         {
-            Uri callback = new Uri(TestAddIn.Server + "/oauth/callback?code=code-of-this-test&state=state-1");
+            // The login window's browser is sent here and completes the sign-in on the callback path.
+            Uri callback = OAuthHelper.CreateAuthorizationUrl(new Uri(TestAddIn.Server), Config.OAUTH_CLIENT_ID, "state-1", Environment.MachineName);
+            Assert.Equal("/oauth/callback", callback.AbsolutePath);
             Assert.Equal("state-1", OAuthHelper.ExtractAuthorizationStateFromUri(callback));
             api.InitDracoonApiClient(new Uri(TestAddIn.Server), new DracoonAuth(Config.OAUTH_CLIENT_ID, Config.OAUTH_CLIENT_SECRET, OAuthHelper.ExtractAuthorizationCodeFromUri(callback)));
 
@@ -150,6 +152,14 @@ namespace MELNORIX.Tests
         [Fact]
         public void BrandingUpdateStoresTheServersBranding()
         {
+            // A server with its default branding gives links on its own host that the settings page opens.
+            File.Delete(Path.Combine(TestAddIn.ServerDir, "server.test", "settings.json"));
+            Assert.True(Globals.ThisAddIn.instabrandHandler.UpdateLocalBranding(false));
+            var defaults = Globals.ThisAddIn.RegistrySettings.GetInstabrandSettings();
+            Assert.Equal(TestAddIn.Server + "/imprint", new Uri(defaults.ImprintUrl.SettingValue).AbsoluteUri);
+            Assert.Equal(TestAddIn.Server + "/privacy", new Uri(defaults.PrivacyUrl.SettingValue).AbsoluteUri);
+            Assert.Equal(TestAddIn.Server + "/support", new Uri(defaults.SupportUrl.SettingValue).AbsoluteUri);
+
             TestAddIn.WriteServerSettings("{ \"Branding\": { \"ProductName\": \"Acme Share\", \"MainColor\": \"#FF405060\", \"SupportUrl\": \"https://help.server.test\" } }");
 
             Assert.True(Globals.ThisAddIn.instabrandHandler.UpdateLocalBranding(false));

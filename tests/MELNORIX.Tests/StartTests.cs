@@ -67,6 +67,21 @@ namespace MELNORIX.Tests
         }
 
         [Fact]
+        public void ConvertFromTheAttachmentMenuKeepsAnAttachmentWhoseLinkWasNotInserted()
+        {
+            var mail = new OutlookMailItem();
+            OutlookAttachment attachment = mail.AttachedFiles.Add(Path.GetTempFileName());
+            OutlookInspector inspector = addIn.Outlook.OpenInspectors.Open(mail);
+
+            // As DoRibbonAction calls it for the menu entry (which also names WPF windows). The
+            // stand-in inspector has no Word editor, so no link can be inserted.
+            addIn.Ribbon.HandleNormalAttachmentAction(new RibbonControl("ContextMenuAttachments_Dracoon_Convert", "ContextMenuAttachments_Dracoon_Convert", new OutlookAttachmentSelection(mail, attachment)), false);
+            inspector.CloseWindow();
+
+            Assert.Equal(1, mail.AttachedFiles.Count);
+        }
+
+        [Fact]
         public void OutlookEventsRefreshTheRibbonUntilTheWindowCloses()
         {
             addIn.RibbonUI.Invalidated.Clear();

@@ -988,7 +988,10 @@ namespace MELNORIX.Classes.OutlookHandling
                     LOG.Debug("Inserting the link (plain) into the mail text for " + conversionItem.DisplayName);
 
                     string mailElementText = Classes.Utils.Util.GenerateLinkPreText(conversionItem);
-                    mailElementText += Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, conversionItem.DisplayName, InsertLinkStyleTypes.Full);
+                    // An existing share is not replaced later, so its link is built from its access key now.
+                    string linkElement = conversionItem.Type != DracoonConversionItemProperties.ConversionType.ExistingShare ? conversionItem.DisplayName
+                        : (conversionItem.ExistingULShare == null ? conversionItem.ExistingDLShare.AccessKey : conversionItem.ExistingULShare.AccessKey);
+                    mailElementText += Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, linkElement, InsertLinkStyleTypes.Full);
                     mailElementText += "\n";
                     // Plain-text links are found again later by searching for this full display
                     // text, in SelectValidConversionItems.

@@ -1145,11 +1145,14 @@ namespace MELNORIX.Ui.Ribbon
                             else
                             {
                                 string localattachmentPath = FileHandler.SaveAttachmentToTemporaryFile((Microsoft.Office.Interop.Outlook.Attachment)context[i]);
-                                outlookItemContainer.AddDataspaceAttachmentShareToOutlookItemText(new DracoonConversionItemProperties(DracoonConversionItemProperties.ConversionType.DLShareWithUpload, ((Microsoft.Office.Interop.Outlook.Attachment)context[i]).FileName)
+                                // Only an attachment whose link was inserted is removed.
+                                if (outlookItemContainer.AddDataspaceAttachmentShareToOutlookItemText(new DracoonConversionItemProperties(DracoonConversionItemProperties.ConversionType.DLShareWithUpload, ((Microsoft.Office.Interop.Outlook.Attachment)context[i]).FileName)
                                 {
                                     LocalFilePath = localattachmentPath
-                                }, Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertIntoMailPosition.SettingValue);
-                                foundEmbeddedAttachmentsToRemove.Add((Attachment)context[i]);
+                                }, Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertIntoMailPosition.SettingValue))
+                                {
+                                    foundEmbeddedAttachmentsToRemove.Add((Attachment)context[i]);
+                                }
                             }
                         }
                     }

@@ -500,6 +500,8 @@ namespace MELNORIX.Ui.UserControls
         {
             if (Util.CheckValidLoginState())
             {
+                // Each login replaces the validator (null before the first one), so the generator uses the current one.
+                Generator = new RandomPasswordGenerator(Globals.ThisAddIn.PasswordValidator);
                 switch (_usage)
                 {
                     case Usage.SharePassword:

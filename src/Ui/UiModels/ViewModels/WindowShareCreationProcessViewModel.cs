@@ -231,9 +231,7 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                     {
                         CancelCommandVisible = Visibility.Collapsed;
                         CloseCommandVisible = Visibility.Collapsed;
-                        // This starts Processes[0], not the loop variable, so it relies on the
-                        // body-encryption task being first in the list.
-                        Processes[0].StartWorking(this);
+                        process.StartWorking(this);
                         _runningTasks++;
                     }
                 }
