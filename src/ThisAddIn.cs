@@ -207,11 +207,17 @@ namespace MELNORIX
             try
             {
                 OutlookItemContainer outlookItemContainer = new OutlookItemContainer(Item);
-                if (RegistrySettings.GetGeneralOptions().AddInEnabled.SettingValue
+                // With the mail body encrypted, normal attachments must be converted or the send stopped.
+                if ((RegistrySettings.GetGeneralOptions().AddInEnabled.SettingValue || RegistrySettings.GetGeneralOptions().MailBodyCryptoEnabled.SettingValue)
                     && outlookItemContainer.CheckOutlookItemHasStillNormalAttachments()
                     && RegistrySettings.GetUiSettings().ConversionInformationPopupVisible.SettingValue)
                 {
                     Util.ShowOwnerModalDialog(new WindowHowTo(new UserControlHowToDisableAddIn()));
+                }
+                // Nothing of the add-in's to convert: the item goes out as Outlook sends it.
+                if (!RegistrySettings.GetGeneralOptions().MailBodyCryptoEnabled.SettingValue && outlookItemContainer.GetItemPropertyIds().Count == 0)
+                {
+                    return;
                 }
                 Cancel = !outlookItemContainer.StartDracoonShareCreation(RegistrySettings.GetGeneralOptions().SmsEnabled.SettingValue && RegistrySettings.GetServerSettings().SmsEnabled.SettingValue);
             }

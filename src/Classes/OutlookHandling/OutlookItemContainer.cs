@@ -1544,10 +1544,10 @@ namespace MELNORIX.Classes.OutlookHandling
             //// step 3 ####################################################
 
             WindowAskForNormalAttachmentConversion askConversionGUI = new WindowAskForNormalAttachmentConversion(confirmableAttachments);
-            // A false result from the modal helper is taken as success, and the caller carries on
-            // as if the changes were accepted.
+            // A false result is ReturnState.Cancel (closed, or No while the mail body is
+            // encrypted), which stops the send.
             if (!Util.ShowOwnerModalDialog(askConversionGUI))
-                return true; // There is currently a start ongoing. -> changes has been accepted.
+                throw new DracoonAddInException("User has canceled the conversion of the normal attachments.", AddInExceptionCauses.UserCanceledProcess);
 
 
             //// step 4 ####################################################

@@ -148,8 +148,9 @@ namespace MELNORIX.Ui.WindowControls
 
                 this.Cursor = Cursors.Arrow;
 
-                //refresh ribbon
+                //refresh ribbon; the server's crypto and SMS settings decide whether the encryption, add-in and SMS toggles show
                 Globals.ThisAddIn.RefreshRibbons(Ribbon.DracoonRibbon.RibbonRefreshTypes.LoginRefresh);
+                Globals.ThisAddIn.RefreshRibbons(Ribbon.DracoonRibbon.RibbonRefreshTypes.MailBodyCryptoRefresh);
             }
             catch (DracoonAddInException dE)
             {
