@@ -52,8 +52,8 @@ namespace MELNORIX.Classes
         internal const int USER_FEEDBACK_PERIOD = 90;
         internal const int USER_FEEDBACK_INITIAL_DELAY = 14;
         internal const string USER_PROFILE_ATTRIBUTE_FEEDBACK = "melnorix_feedback_timestamp";
-        /// <summary>The feedback service's address; a field, so that it can point elsewhere.</summary>
-        internal static string USERSNAP_URI = "https://feedback.melnorix.example/api";
+        /// <summary>The feedback service's address; the environment variable MELNORIX_FEEDBACK_URI points it elsewhere.</summary>
+        internal static string USERSNAP_URI = Environment.GetEnvironmentVariable("MELNORIX_FEEDBACK_URI") ?? "https://feedback.melnorix.example/api";
         internal const string USERSNAP_APIKEY = "melnorix-nps";
         internal const string USERFEEDBACK_APIKEY = "melnorix-feedback";
         internal const string USER_ANALYTIC_SALT = "melnorix";
