@@ -4,7 +4,8 @@
 // directories under files/, uploaded files are files; node, share, token and attribute records are
 // kept in store.json. What only a server administrator sets (server version, settings, defaults,
 // password policies, encrypted rooms, the user and the key-pair password, branding) is read from
-// settings.json in the same folder, which is written with plain defaults on first use.
+// settings.json in the same folder, which is written with plain defaults on first use (branding links
+// on the server's own host).
 using System;
 using System.Collections.Generic;
 using System.IO;
