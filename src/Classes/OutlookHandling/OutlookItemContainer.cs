@@ -862,6 +862,11 @@ namespace MELNORIX.Classes.OutlookHandling
 
                 //END first section
 
+                // Existing shares are linked by their access key in place of the file name; their
+                // link is not replaced later.
+                string linkElement = conversionItem.Type != DracoonConversionItemProperties.ConversionType.ExistingShare ? conversionItem.DisplayName
+                    : (conversionItem.ExistingULShare == null ? conversionItem.ExistingDLShare.AccessKey : conversionItem.ExistingULShare.AccessKey);
+
                 // Section 2
                 // starting point of section 2 -> mail is formatted text
                 if (CanUseFormattedSharedLinks())
@@ -917,14 +922,12 @@ namespace MELNORIX.Classes.OutlookHandling
                     string hyperLinkAddressValue = Config.MAILTEXTELEMENT_IDENTIFIER + newIdentifier + " " + Properties.Strings.Text_Hyperlink_Information;
 
                     string hyperLinkDisplayName = Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, conversionItem.DisplayName, Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertLinkStyle.SettingValue);
-                    // Existing shares use the share's access key in place of the file name. Their
-                    // address becomes the full link text, so they carry no identifier.
+                    // The address of an existing share becomes the full link text, so it carries
+                    // no identifier.
                     if (conversionItem.Type == DracoonConversionItemProperties.ConversionType.ExistingShare)
                     {
-                        string existingShareName = conversionItem.ExistingULShare == null ? conversionItem.ExistingDLShare.AccessKey : conversionItem.ExistingULShare.AccessKey;
-
-                        hyperLinkAddressValue = Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, existingShareName, InsertLinkStyleTypes.Full);
-                        hyperLinkDisplayName = Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, existingShareName, Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertLinkStyle.SettingValue);
+                        hyperLinkAddressValue = Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, linkElement, InsertLinkStyleTypes.Full);
+                        hyperLinkDisplayName = Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, linkElement, Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().InsertLinkStyle.SettingValue);
                     }
                     var titleHyperlink = associatedWordDocument.Application.ActiveDocument.Hyperlinks.Add(
                             associatedWordDocument.Application.Selection.Range,  // this adds the hyperlink to the selected position!
@@ -988,9 +991,6 @@ namespace MELNORIX.Classes.OutlookHandling
                     LOG.Debug("Inserting the link (plain) into the mail text for " + conversionItem.DisplayName);
 
                     string mailElementText = Classes.Utils.Util.GenerateLinkPreText(conversionItem);
-                    // An existing share is not replaced later, so its link is built from its access key now.
-                    string linkElement = conversionItem.Type != DracoonConversionItemProperties.ConversionType.ExistingShare ? conversionItem.DisplayName
-                        : (conversionItem.ExistingULShare == null ? conversionItem.ExistingDLShare.AccessKey : conversionItem.ExistingULShare.AccessKey);
                     mailElementText += Classes.Utils.Util.GenerateHyperlinkDisplayName(conversionItem, linkElement, InsertLinkStyleTypes.Full);
                     mailElementText += "\n";
                     // Plain-text links are found again later by searching for this full display

@@ -48,7 +48,6 @@ namespace MELNORIX.Ui.UserControls
         }
 
         private readonly DispatcherTimer CopyFeedbackTimer;
-        private RandomPasswordGenerator Generator;
         private Usage _usage;
         private string _currentPw;
         private bool _currentPwAcceptable;
@@ -61,8 +60,7 @@ namespace MELNORIX.Ui.UserControls
 
         /// <summary>
         /// Unhooking the focus handlers for DecryptionPassword means the policy balloon never opens
-        /// for that usage. The constructor already calls this with a share usage, so a later call
-        /// with DecryptionPassword leaves Generator set but unused.
+        /// for that usage.
         /// </summary>
         public void SetUsage(Usage usage)
         {
@@ -76,10 +74,6 @@ namespace MELNORIX.Ui.UserControls
                 Button_ShowPassword.PreviewLostKeyboardFocus -= Button_ShowPassword_PreviewLostFocus;
 
                 ColumnInput.Width = new GridLength(300);
-            }
-            else
-            {
-                Generator = new RandomPasswordGenerator(Globals.ThisAddIn.PasswordValidator);
             }
         }
 
@@ -501,14 +495,14 @@ namespace MELNORIX.Ui.UserControls
             if (Util.CheckValidLoginState())
             {
                 // Each login replaces the validator (null before the first one), so the generator uses the current one.
-                Generator = new RandomPasswordGenerator(Globals.ThisAddIn.PasswordValidator);
+                var generator = new RandomPasswordGenerator(Globals.ThisAddIn.PasswordValidator);
                 switch (_usage)
                 {
                     case Usage.SharePassword:
-                        _currentPw = Generator.GenerateRandomSharePassword();
+                        _currentPw = generator.GenerateRandomSharePassword();
                         break;
                     case Usage.EncryptedSharePassword:
-                        _currentPw = Generator.GenerateRandomEncryptionPassword();
+                        _currentPw = generator.GenerateRandomEncryptionPassword();
                         break;
                     default: return;
                 }
