@@ -1,3 +1,6 @@
+using System;
+using System.Reflection;
+using Dracoon.Sdk.Model;
 using MELNORIX.Classes.OaiConfiguration;
 using Microsoft.Win32;
 using Xunit;
@@ -57,6 +60,26 @@ namespace MELNORIX.Tests
             {
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\Policies\DRACOON for Outlook", false);
                 Registry.SetValue(UserKey, SettingTypes.GeneralOptionsSmsEnabled.ToString(), "False");
+            }
+        }
+
+        [Fact]
+        public void ServerExpiryDefaultKeepsALockedMailBodyExpiry()
+        {
+            Registry.SetValue(PolicyKey, SettingTypes.EmailBodyCryptoExpiration.ToString(), "30");
+            // The add-in's settings groups are read again from the registry, with the policy.
+            FieldInfo[] cachedGroups = typeof(RegistrySettingHandler).GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
+            Array.ForEach(cachedGroups, group => group.SetValue(Globals.ThisAddIn.RegistrySettings, null));
+            try
+            {
+                Globals.ThisAddIn.RegistrySettings.UpdateServerDefaultSettingsIfRequired(new ServerDefaultSettings { DownloadShareDefaultExpirationPeriodInDays = 7 });
+                Assert.Equal(7, Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().LastExpirationAfter.SettingValue);
+                Assert.Equal(30, Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().Expiration.SettingValue);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Policies\DRACOON for Outlook", false);
+                Array.ForEach(cachedGroups, group => group.SetValue(Globals.ThisAddIn.RegistrySettings, null));
             }
         }
 

@@ -161,9 +161,12 @@ namespace MELNORIX.Classes.OaiConfiguration
                 if (defaultConfig.DownloadShareDefaultExpirationPeriodInDays > 0)
                 {
                     Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().LastExpirationAfter.SettingValue = defaultConfig.DownloadShareDefaultExpirationPeriodInDays;
-                    // The mail-body expiry follows the download-share default without checking its
-                    // own change rights.
-                    Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().Expiration.SettingValue = defaultConfig.DownloadShareDefaultExpirationPeriodInDays;
+                    // The mail-body expiry follows the download-share default where its own change
+                    // rights allow it.
+                    if (Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().Expiration.IsChangeAllowed)
+                    {
+                        Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().Expiration.SettingValue = defaultConfig.DownloadShareDefaultExpirationPeriodInDays;
+                    }
                 }
                 if (Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().ExpirationEnabled.IsChangeAllowed)
                 {
