@@ -116,6 +116,7 @@ namespace MELNORIX.Classes.OutlookHandling
 
             try
             {
+                var originalType = currentConversionItem.Type;
                 // DLShareWithUpload uploads first and then falls through to create a download
                 // share; plain DLShare only uploads and needs no link.
                 if (currentConversionItem.Type == DracoonConversionItemProperties.ConversionType.DLShare
@@ -130,7 +131,7 @@ namespace MELNORIX.Classes.OutlookHandling
 
                 // After a successful upload, DLShareWithUpload has been turned into DLShare by
                 // HandleNewUpload, so this check reads the original type.
-                if (currentConversionItem.Type == DracoonConversionItemProperties.ConversionType.DLShare)
+                if (originalType == DracoonConversionItemProperties.ConversionType.DLShare)
                 {
                     return true;
                 }
@@ -335,10 +336,14 @@ namespace MELNORIX.Classes.OutlookHandling
                     throw dae;
                     
                 }
+                else
+                {
+                    throw uploadException;
+                }
             }
 
-            // Exceptions other than DracoonAddInException, thread abort or interrupt fall through
-            // to null, and the caller goes on to create a share for the item.
+            // A result that is neither a node nor an exception falls through to null, and the
+            // caller goes on to create a share for the item.
             return null;
         }
 
