@@ -60,6 +60,10 @@ namespace MELNORIX.Tests
             inlineImage.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003", 4);
             inlineImage.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", "");
             inlineImage.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3713001E", "");
+            // An inline picture that has a content id and none of the other properties.
+            string picture = Path.ChangeExtension(file, ".png");
+            File.Copy(file, picture, true);
+            mail.AttachedFiles.Add(picture).PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", "image001.png@01D0");
             addIn.Outlook.Explorer.Select(mail);
 
             var control = new RibbonControl("TabMail_Dracoon_UploadAllAttachments", "Dracoon_UploadAllAttachments", addIn.Outlook.Explorer);

@@ -1398,6 +1398,18 @@ namespace MELNORIX.Classes.OutlookHandling
 
         #region attachment functions
 
+        private static object GetAttachmentPropertyOrNull(Attachment attachment, string schemaName)
+        {
+            try
+            {
+                return attachment.PropertyAccessor.GetProperty(schemaName);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         /// <summary>
         /// 
         /// This function is used to check whether an attachment in the corresponding element is embedded correctly or has been added by copy-paste. 
@@ -1423,12 +1435,12 @@ namespace MELNORIX.Classes.OutlookHandling
 
             try
             {
-                // All four properties are read before any test. If one is missing, the exception
-                // ends the checks and the attachment counts as not embedded.
-                var attachmentValueType = attachmentToCheck.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003");
-                var attachmentValueFlag = attachmentToCheck.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
-                var attachmentValue = attachmentToCheck.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E").ToString();
-                var attachmentValue1 = attachmentToCheck.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3713001E").ToString();
+                // All four properties are read before any test. A missing property is read as
+                // null, so the remaining checks still run.
+                var attachmentValueType = GetAttachmentPropertyOrNull(attachmentToCheck, "http://schemas.microsoft.com/mapi/proptag/0x37050003");
+                var attachmentValueFlag = GetAttachmentPropertyOrNull(attachmentToCheck, "http://schemas.microsoft.com/mapi/proptag/0x37140003");
+                var attachmentValue = GetAttachmentPropertyOrNull(attachmentToCheck, "http://schemas.microsoft.com/mapi/proptag/0x3712001E")?.ToString();
+                var attachmentValue1 = GetAttachmentPropertyOrNull(attachmentToCheck, "http://schemas.microsoft.com/mapi/proptag/0x3713001E")?.ToString();
                 if (attachmentValueType is int && (int)attachmentValueType == 6)
                 {
                     // OMessage
