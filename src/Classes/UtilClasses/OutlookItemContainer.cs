@@ -443,7 +443,7 @@ namespace MELNORIX.Classes.UtilClasses
             ValidDataspaceAttachments = shareItemList;
             List<string> cancelledSendingList = new List<string>();
             // Nothing happens without shares or without a valid login. A missing SMS recipient
-            // shows an error, yet the progress dialog still opens with an empty cancel list.
+            // shows an error and the progress dialog is not opened.
             if (ValidDataspaceAttachments.Count > 0 && Utils.CheckValidLoginState())
             {
                 if (withSmsFunction)
@@ -464,6 +464,7 @@ namespace MELNORIX.Classes.UtilClasses
                                 MessageIcon = ImageHandler.GenerateColoredBitmapImageFromSvgBytes(Config.SVGCOLOR_ONLY_RED, Resources.ico_login_error, 16)
                             }
                         }, ShareInfoDialog.ShareInfoDialogUsage.ShareCreationError));
+                        return;
                     }
                     
                 }
