@@ -294,6 +294,7 @@ namespace MELNORIX.Classes.UtilClasses
                 else if(!selectedTargetNodeForUpload.Permissions.Create || !selectedTargetNodeForUpload.Permissions.ManageDownloadShare)
                 {
                     missingUploadTarget = true;
+                    selectedTargetNodeForUpload = null;
                     ShowErrorTaskDialog(Properties.Strings.info_nopermissionsonnode, Properties.Strings.dialog_error_invaliduploadtarget_title, MessageBoxImage.Error);
                 }
             }
