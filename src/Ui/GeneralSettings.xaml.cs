@@ -172,10 +172,9 @@ namespace MELNORIX.Ui
         {
             if (sender == check_autoshare_size)
             {
-                // Unlike the first load, this ignores IsChangeAllowed for the size limit, so the
-                // box becomes editable whenever the check box is ticked, even if the limit is
-                // locked.
-                updown_shareoverthisvalue.IsEnabled = (bool)check_autoshare_size.IsChecked;
+                // As on the first load, the box becomes editable only when the check box is ticked
+                // and the limit may be changed.
+                updown_shareoverthisvalue.IsEnabled = (bool)check_autoshare_size.IsChecked && Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().ConvertAlwaysIfAttachmentIsHigherThanSize.IsChangeAllowed;
             }
         }
     }
