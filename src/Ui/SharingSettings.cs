@@ -438,7 +438,12 @@ namespace MELNORIX.Ui
             while (formattedText.Width > tb_treeviewhead.ActualWidth)
             {
                 String oneMoreEtc = str.Substring(str.IndexOf("/") + 1);
-                str = "../" + oneMoreEtc.Substring(oneMoreEtc.IndexOf("/") + 1);
+                String shortened = "../" + oneMoreEtc.Substring(oneMoreEtc.IndexOf("/") + 1);
+                if (shortened.Equals(str))
+                {
+                    break;
+                }
+                str = shortened;
                 formattedText = new System.Windows.Media.FormattedText(str, System.Threading.Thread.CurrentThread.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new System.Windows.Media.Typeface(tb_treeviewhead.FontFamily.ToString()), tb_treeviewhead.FontSize, tb_treeviewhead.Foreground);
                 formattedText.SetFontStyle(tb_treeviewhead.FontStyle);
                 formattedText.SetFontWeight(tb_treeviewhead.FontWeight);
