@@ -485,17 +485,22 @@ namespace MELNORIX.Ui.UiModels.ViewModels
             }
 
             // For the mail-body PDF the API client is switched to the "enc" context for the share
-            // request and then switched back. If CreateDownloadShare throws, the reset on the
-            // second check does not run.
+            // request and then switched back. The reset also runs if CreateDownloadShare throws.
             if (isMailEncryptionFile)
                 Globals.ThisAddIn.Api.ReInitDracoonApiClient("enc");
 
-            string accessKey =
-                Globals.ThisAddIn.Api.CreateDownloadShare(_processProperties.DisplayName, finaliseReq, null)
-                    .AccessKey;
-
-            if (isMailEncryptionFile)
-                Globals.ThisAddIn.Api.ReInitDracoonApiClient("");
+            string accessKey;
+            try
+            {
+                accessKey =
+                    Globals.ThisAddIn.Api.CreateDownloadShare(_processProperties.DisplayName, finaliseReq, null)
+                        .AccessKey;
+            }
+            finally
+            {
+                if (isMailEncryptionFile)
+                    Globals.ThisAddIn.Api.ReInitDracoonApiClient("");
+            }
 
             InsertLinkIntoMail(accessKey);
         }
@@ -680,8 +685,9 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                 // reported as a dictionary word. A pre-check failure means the local rules were
                 // not met, and that error also shows a link to the password settings.
                 Globals.ThisAddIn.PasswordValidator.PreCheckSharePasswordValidity(
-                    DPAPIUtils.Decrypt(
-                        _processProperties.ShareSettings.EncryptedDownloadPw));
+                    _processProperties.ShareSettings.EncryptedDownloadPw != null
+                        ? DPAPIUtils.Decrypt(_processProperties.ShareSettings.EncryptedDownloadPw)
+                        : Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().LastPassword.SettingValue);
 
                 return Strings.AddInError_PasswordRequirements_DictionaryWord;
             }
