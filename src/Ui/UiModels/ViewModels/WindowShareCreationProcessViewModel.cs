@@ -216,7 +216,10 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                 ProcessTask process = new ProcessTask(i + 1, conversions[i], outlookItem, _progressStepSize);
                 Processes.Add(process);
             }
-            StartNextWaitingTasks();
+            lock (_processesCollectionLock)
+            {
+                StartNextWaitingTasks();
+            }
         }
         private void StartNextWaitingTasks()
         {
@@ -278,9 +281,12 @@ namespace MELNORIX.Ui.UiModels.ViewModels
         /// </summary>
         private void ExecuteCancelCommand(object parameter)
         {
-            foreach (ProcessTask process in Processes)
+            lock (_processesCollectionLock)
             {
-                process.StopWorking();
+                foreach (ProcessTask process in Processes)
+                {
+                    process.StopWorking();
+                }
             }
         }
 
@@ -290,20 +296,26 @@ namespace MELNORIX.Ui.UiModels.ViewModels
         /// </summary>
         public void OnFinished(ProcessTask process)
         {
-            ProcessesFinishedCount++;
-            _runningTasks--;
-            StartNextWaitingTasks();            
+            lock (_processesCollectionLock)
+            {
+                ProcessesFinishedCount++;
+                _runningTasks--;
+                StartNextWaitingTasks();
+            }
             // The finished entry stays visible for two seconds so its summary can be read before
             // it is removed.
             Thread.Sleep(2000); //Delay 2 seconds for task summary
-            foreach (ProcessTask item in Processes)
+            lock (_processesCollectionLock)
             {
-                if(item._processId == process._processId)
+                foreach (ProcessTask item in Processes)
                 {
-                    // Removing inside the foreach is allowed only because the loop breaks straight
-                    // after.
-                    Processes.Remove(item);
-                    break;
+                    if(item._processId == process._processId)
+                    {
+                        // Removing inside the foreach is allowed only because the loop breaks straight
+                        // after.
+                        Processes.Remove(item);
+                        break;
+                    }
                 }
             }
             // The window closes itself only when the last entry is gone. Failed tasks are never
@@ -315,15 +327,21 @@ namespace MELNORIX.Ui.UiModels.ViewModels
         }
         public void OnCanceled(ProcessTask process)
         {
-            _runningTasks--;
-            StartNextWaitingTasks();
-            Thread.Sleep(1000); //1 second delay for later cleanup
-            foreach (ProcessTask item in Processes)
+            lock (_processesCollectionLock)
             {
-                if (item._processId == process._processId)
+                _runningTasks--;
+                StartNextWaitingTasks();
+            }
+            Thread.Sleep(1000); //1 second delay for later cleanup
+            lock (_processesCollectionLock)
+            {
+                foreach (ProcessTask item in Processes)
                 {
-                    Processes.Remove(item);
-                    break;
+                    if (item._processId == process._processId)
+                    {
+                        Processes.Remove(item);
+                        break;
+                    }
                 }
             }
 
@@ -339,8 +357,11 @@ namespace MELNORIX.Ui.UiModels.ViewModels
         /// </summary>
         public void OnFailed(ProcessTask process, Exception occurredError)
         {
-            _runningTasks--;
-            StartNextWaitingTasks();
+            lock (_processesCollectionLock)
+            {
+                _runningTasks--;
+                StartNextWaitingTasks();
+            }
         }
 
         public void OnOverallProgress(ProcessTask process, long progress)
