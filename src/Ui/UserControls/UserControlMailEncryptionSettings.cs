@@ -339,7 +339,7 @@ namespace MELNORIX.Ui.UserControls
 
 
             // Expiration (Add value from DatePicker instead of calculating new date out of expiration period. Date Object is more exact this way)
-            if (DatePicker_Expiration.IsVisible)
+            if (DatePicker_Expiration.Visibility == Visibility.Visible)
             {
                 settings.ExpirationDate = DatePicker_Expiration.SelectedDate;
             }
