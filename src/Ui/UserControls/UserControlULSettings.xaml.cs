@@ -173,7 +173,7 @@ namespace MELNORIX.Ui.UserControls
         internal void Save()
         {            
             //Check if ExpirationAfterChangedByRemoteServer flag must be resettet
-            if (Globals.ThisAddIn.RegistrySettings.GetULSettings().LastExpirationAfterChangedByRemoteServer.SettingValue)
+            if (presetConversionItems == null && Globals.ThisAddIn.RegistrySettings.GetULSettings().LastExpirationAfterChangedByRemoteServer.SettingValue)
             {
                 // UpDown_Expiration.Value is nullable; .Value throws if the up-down is empty. The
                 // XAML Minimum of 1 limits typed values but does not stop the field from being
@@ -185,7 +185,7 @@ namespace MELNORIX.Ui.UserControls
                 }
             }
             //Check if ExpirationAfterChangedByRemoteServer flag must be resettet
-            if (Globals.ThisAddIn.RegistrySettings.GetULSettings().LastExpirationAfterChangedByRemoteServer.SettingValue)
+            if (presetConversionItems == null && Globals.ThisAddIn.RegistrySettings.GetULSettings().LastExpirationAfterChangedByRemoteServer.SettingValue)
             {
                 if (this.CheckBox_UseExpiration.IsChecked.Value != Globals.ThisAddIn.RegistrySettings.GetULSettings().ExpirationEnabled.SettingValue)
                 {
@@ -194,11 +194,14 @@ namespace MELNORIX.Ui.UserControls
                 }
             }
             //Set new values only for outlook, since only standard settings stored (see "else" => presetConversionItems != null)                
-            Globals.ThisAddIn.RegistrySettings.GetULSettings().AskAlwaysForSettings.SettingValue = this.RadioButton_AskAlwaysForSettings.IsChecked.Value;
-            // These writes use the Outlook controls even in the Teams variant, where the up-down
-            // and checkbox are hidden but still hold the values loaded from the registry.
-            Globals.ThisAddIn.RegistrySettings.GetULSettings().ExpirationEnabled.SettingValue = this.CheckBox_UseExpiration.IsChecked.Value;
-            Globals.ThisAddIn.RegistrySettings.GetULSettings().LastExpirationAfter.SettingValue = this.UpDown_Expiration.Value.Value;
+            if (presetConversionItems == null)
+            {
+                Globals.ThisAddIn.RegistrySettings.GetULSettings().AskAlwaysForSettings.SettingValue = this.RadioButton_AskAlwaysForSettings.IsChecked.Value;
+                // These writes use the Outlook controls, which only hold values loaded from the
+                // registry in the Outlook variant.
+                Globals.ThisAddIn.RegistrySettings.GetULSettings().ExpirationEnabled.SettingValue = this.CheckBox_UseExpiration.IsChecked.Value;
+                Globals.ThisAddIn.RegistrySettings.GetULSettings().LastExpirationAfter.SettingValue = this.UpDown_Expiration.Value.Value;
+            }
             // A null selection keeps the previously stored target id and path untouched instead of
             // overwriting them with nothing.
             if (selectedUploadTarget != null)
