@@ -316,16 +316,17 @@ namespace MELNORIX.Ui.UserControls
 
         internal void StoreSettings()
         {
-            // Only manual usage writes share values back. In DefaultSettings usage this method
-            // saves the settings objects and the expander state but none of the visible choices.
+            // Manual usage takes the expiration from the date picker; DefaultSettings usage takes
+            // it from the day spinner. All other visible choices are written back in both usages.
             if (usage == UsageForULShareSettings.ManualSettings)
             {
                 // The day count is rounded to match how LoadContents seeds the picker. For
                 // example, a picker value 5 days and 3 hours ahead gives TimeSpan.Days 5, plus 1,
                 // so 6 is stored. On reload, Now plus 6 days puts the date one day later than the
-                // one picked. Changing the +1 shifts every reopened expiry date.
-                int diff = DatePicker_Expiration.SelectedDate.Value.
-                                                    Subtract(DateTime.Now).Days + 1;
+                // one picked. Changing the +1 shifts every reopened expiry date. A cleared picker
+                // keeps the stored day count.
+                int diff = DatePicker_Expiration.SelectedDate.HasValue ? DatePicker_Expiration.SelectedDate.Value.
+                                                    Subtract(DateTime.Now).Days + 1 : Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LastExpirationAfter.SettingValue;
 
                 
                 // This flag is cleared only when the user moves away from the value a remote
@@ -350,32 +351,37 @@ namespace MELNORIX.Ui.UserControls
 
                 Globals.ThisAddIn.RegistrySettings.GetULShareSettings().ExpirationEnabled.SettingValue = (bool)CheckBox_UseExpirationDate.IsChecked;
                 Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LastExpirationAfter.SettingValue = diff;
+            }
+            else
+            {
+                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().ExpirationEnabled.SettingValue = (bool)CheckBox_UseExpiration.IsChecked;
+                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LastExpirationAfter.SettingValue = (int)UpDown_Expiration.Value;
+            }
 
-                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().DownUploadLimitEnabled.SettingValue = (bool)CheckBox_Limit.IsChecked;
-                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LastDownUploadLimit.SettingValue = (int)UpDown_Limit.Value;
+            Globals.ThisAddIn.RegistrySettings.GetULShareSettings().DownUploadLimitEnabled.SettingValue = (bool)CheckBox_Limit.IsChecked;
+            Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LastDownUploadLimit.SettingValue = (int)UpDown_Limit.Value;
 
-                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().InformCreatorViaMailEnabled.SettingValue = (bool)CheckBox_SendUploadMail.IsChecked;
+            Globals.ThisAddIn.RegistrySettings.GetULShareSettings().InformCreatorViaMailEnabled.SettingValue = (bool)CheckBox_SendUploadMail.IsChecked;
 
-                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().ShowUploadedFileEnabled.SettingValue = (bool)CheckBox_ShowUploadedFilesInfo.IsChecked;
+            Globals.ThisAddIn.RegistrySettings.GetULShareSettings().ShowUploadedFileEnabled.SettingValue = (bool)CheckBox_ShowUploadedFilesInfo.IsChecked;
 
-                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LimitUploadedFilesSizeEnabled.SettingValue = (bool)CheckBox_LimitUploadedFilesSize.IsChecked;
-                // The byte size is stored only while the limit is enabled. With the box unchecked,
-                // the last chosen size survives in the registry and is shown again next time.
-                if((bool)CheckBox_LimitUploadedFilesSize.IsChecked)
-                {
-                    // Megabytes are turned into bytes with long arithmetic. The cast comes first,
-                    // so the multiplication cannot overflow int; for example, 100 MB gives
-                    // 104857600.
-                    Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LimitUploadedFilesSize.SettingValue = (long)UpDown_LimitUploadedFilesSize.Value * 1024 * 1024;
-                }
+            Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LimitUploadedFilesSizeEnabled.SettingValue = (bool)CheckBox_LimitUploadedFilesSize.IsChecked;
+            // The byte size is stored only while the limit is enabled. With the box unchecked,
+            // the last chosen size survives in the registry and is shown again next time.
+            if((bool)CheckBox_LimitUploadedFilesSize.IsChecked)
+            {
+                // Megabytes are turned into bytes with long arithmetic. The cast comes first,
+                // so the multiplication cannot overflow int; for example, 100 MB gives
+                // 104857600.
+                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LimitUploadedFilesSize.SettingValue = (long)UpDown_LimitUploadedFilesSize.Value * 1024 * 1024;
+            }
 
-                // With no node picked in this session, the saved upload target is left unchanged.
-                if (selectedUploadTarget != null)
-                {
-                    Globals.ThisAddIn.RegistrySettings.GetULShareSettings().CurrentUploadTargetId.SettingValue = selectedUploadTarget.Id;
-                    Globals.ThisAddIn.RegistrySettings.GetULShareSettings().CurrentUploadTargetIsEncrypted.SettingValue = (bool)selectedUploadTarget.IsEncrypted;
-                    Globals.ThisAddIn.RegistrySettings.GetULShareSettings().CurrentUploadTargetPath.SettingValue = selectedUploadTarget.ParentPath + selectedUploadTarget.Name;
-                }
+            // With no node picked in this session, the saved upload target is left unchanged.
+            if (selectedUploadTarget != null)
+            {
+                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().CurrentUploadTargetId.SettingValue = selectedUploadTarget.Id;
+                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().CurrentUploadTargetIsEncrypted.SettingValue = (bool)selectedUploadTarget.IsEncrypted;
+                Globals.ThisAddIn.RegistrySettings.GetULShareSettings().CurrentUploadTargetPath.SettingValue = selectedUploadTarget.ParentPath + selectedUploadTarget.Name;
             }
 
             Globals.ThisAddIn.RegistrySettings.GetULShareSettings().Save();
