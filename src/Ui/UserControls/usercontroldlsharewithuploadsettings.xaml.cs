@@ -427,7 +427,7 @@ namespace MELNORIX.Ui.UserControls
         {
             // Each expiration field is only touched when its setting may be changed, so a locked
             // field stays in the state PrepareAdvancedSection gave it.
-            if (Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().ExpirationEnabled.IsChangeAllowed)
+            if (Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().LastExpirationAfter.IsChangeAllowed)
             {
                 if (IncludeExpirationDate)
                 {
