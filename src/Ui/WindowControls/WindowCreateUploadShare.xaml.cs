@@ -91,10 +91,15 @@ namespace MELNORIX.Ui.WindowControls
                     var dracoonApiException = (DracoonApiException)ex.InnerException;
 
                     // These API codes are shown next to the upload target field instead of in a
-                    // message box; other SDK API errors show nothing.
+                    // message box; other SDK API errors are logged and shown in a message box.
                     if((dracoonApiException.ErrorCode.Code >= 5100 && dracoonApiException.ErrorCode.Code <= 5103) || (dracoonApiException.ErrorCode.Code >= 4101 && dracoonApiException.ErrorCode.Code <= 4106))
                     {
                         ulShareSettings.SetUploadTargetErrorMessage(ex.LocalizedErrorMessage);
+                    }
+                    else
+                    {
+                        Config.LogException(LOG, ex.Message, ex);
+                        Util.ShowMessageBox(ex.LocalizedErrorMessage, this.Title, MessageBoxImage.Error);
                     }
                 }
                 else
