@@ -28,9 +28,8 @@ namespace MELNORIX.Ui.WindowControls
         
         private void LoadContents(BitmapImage image, string message, string hyperlinkText, string hyperlinkURL)
         {
-            // With no arguments, braces in the message are treated as format items, so text
-            // containing "{" or "}" throws FormatException.
-            TextBlock_Description.Text = string.Format(message);
+            // The message is shown as given, so braces in it appear literally.
+            TextBlock_Description.Text = message;
 
             // show image
             if(image != null)
