@@ -225,11 +225,11 @@ namespace MELNORIX.Ui.WindowControls
                 if (receivedItemList.Total > (receivedItemList.Offset + receivedItemList.Limit))
                 {
                     // The parent id is taken from the first received item, so a continuation is
-                    // only requested when the batch is non-empty and that item has a parent.
-                    // Root-level items without a ParentId therefore stop after the first batch.
-                    if (receivedItemList.Items[0].ParentId.HasValue)
+                    // only requested when the batch is non-empty. Root-level items carry no
+                    // ParentId and continue with the root id 0.
+                    if (receivedItemList.Items.Count > 0)
                     {
-                        LoadTreeItems(receivedItemList.Items[0].ParentId.Value, LoadTreeItemsCallback, (receivedItemList.Offset + receivedItemList.Limit), visualParentDynamic, LOADING_BATCH_SIZE);
+                        LoadTreeItems(receivedItemList.Items[0].ParentId ?? 0, LoadTreeItemsCallback, (receivedItemList.Offset + receivedItemList.Limit), visualParentDynamic, LOADING_BATCH_SIZE);
                     }
                 }
             }
