@@ -137,7 +137,7 @@ namespace MELNORIX.Ui.WindowControls
 
         private void Button_Next_Click(object sender, RoutedEventArgs e)
         {
-            if (!serverValidationSuccessful)
+            if (!serverValidationSuccessful && (Button_Next.Content as string) != Properties.Strings.UI_Button_Cancel)
             {
                 // Clear any earlier error before a new attempt so a stale message is not left
                 // beside the new result.
