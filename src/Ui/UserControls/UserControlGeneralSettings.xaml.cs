@@ -147,9 +147,8 @@ namespace MELNORIX.Ui.UserControls
 
         private void RadioButton_FileSizeDependent_CheckedChanged(object sender, EventArgs e)
         {
-            // Only the checked state is applied here, so toggling re-enables the spinner even when
-            // the size policy disallows changes.
-            UpDown_AutoshareAlwaysShareSize.IsEnabled = RadioButton_FileSizeDependent.IsChecked.Value;
+            // As on load, the spinner is editable only while the size policy allows changes.
+            UpDown_AutoshareAlwaysShareSize.IsEnabled = RadioButton_FileSizeDependent.IsChecked.Value && Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().FileSizeDependencySize.IsChangeAllowed;
         }
     }
 }
