@@ -584,10 +584,10 @@ namespace MELNORIX.Ui.UserControls
                 result.EncryptedDownloadPw = DPAPIUtils.Encrypt(Control_PasswordWithOption.GetPassword());
             }
 
-            // IsVisible is true only when the picker is actually shown, which means
-            // IncludeExpirationDate is set and the control is on screen. In every other case
+            // The picker is made visible only when IncludeExpirationDate is set; its date is
+            // taken even while the advanced section is collapsed. In every other case
             // ExpirationDate stays unset.
-            if (DatePicker_Expiration.IsVisible)
+            if (DatePicker_Expiration.Visibility == Visibility.Visible)
             {
                 result.ExpirationDate = DatePicker_Expiration.SelectedDate;
             }
