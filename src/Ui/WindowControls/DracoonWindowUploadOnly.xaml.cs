@@ -93,11 +93,15 @@ namespace MELNORIX.Ui.WindowControls
                 {
                     DracoonApiException dsEx = ex.InnerException as DracoonApiException;
                     // API errors in these two code ranges are also shown at the target field; any
-                    // other API error is only logged, with no message.
+                    // other API error is shown in a message box.
                     if ((dsEx.ErrorCode.Code >= 5100 && dsEx.ErrorCode.Code <= 5103) ||
                         (dsEx.ErrorCode.Code >= 4101 && dsEx.ErrorCode.Code <= 4106))
                     {
                         ulSettings.SetUploadTargetErrorMessage(ex.LocalizedErrorMessage);
+                    }
+                    else
+                    {
+                        Util.ShowMessageBox(ex.LocalizedErrorMessage, this.Title, MessageBoxImage.Error);
                     }
                 }
                 else

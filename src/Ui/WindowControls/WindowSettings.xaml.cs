@@ -332,8 +332,7 @@ namespace MELNORIX.Ui.WindowControls
                     else if (ex.Cause == AddInExceptionCauses.DracoonSDKException)
                     {
                         // Only SDK errors whose codes fall in the node and user ranges are shown
-                        // next to the upload target; other SDK errors just keep the window open
-                        // without a message.
+                        // next to the upload target; other API errors are shown in a message box.
                         Dracoon.Sdk.Error.DracoonApiException sdkEx = ex.InnerException as Dracoon.Sdk.Error.DracoonApiException;
                         if (sdkEx != null)
                         {
@@ -341,6 +340,10 @@ namespace MELNORIX.Ui.WindowControls
                                 (sdkEx.ErrorCode.Code >= 4101 && sdkEx.ErrorCode.Code <= 4106))     // USER ERRORS
                             {
                                 ulSettings.SetUploadTargetErrorMessage(ex.LocalizedErrorMessage);
+                            }
+                            else
+                            {
+                                Util.ShowMessageBox(ex.LocalizedErrorMessage, Title, MessageBoxImage.Error);
                             }
                         }
                     }
