@@ -425,24 +425,23 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                     : (long?) null
             };
 
-            CreateUploadShareRequest finaliseReq = req;
             if (_processProperties.ShareSettings.UseDownloadPassword)
             {
-                finaliseReq.SmsRecipients = _processProperties.SMSNumbers;
+                req.SmsRecipients = _processProperties.SMSNumbers;
                 try
                 {
-                    finaliseReq.AccessPassword =
+                    req.AccessPassword =
                         DPAPIUtils.Decrypt(_processProperties.ShareSettings.EncryptedDownloadPw);
                 }
                 catch (ArgumentNullException)
                 {
-                    finaliseReq.AccessPassword = Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().LastPassword
+                    req.AccessPassword = Globals.ThisAddIn.RegistrySettings.GetGeneralOptions().LastPassword
                         .SettingValue;
                 }
             }
 
             string accessKey =
-                Globals.ThisAddIn.Api.CreateUploadShare(_processProperties.DisplayName, finaliseReq, null).AccessKey;
+                Globals.ThisAddIn.Api.CreateUploadShare(_processProperties.DisplayName, req, null).AccessKey;
             InsertLinkIntoMail(accessKey);
         }
 
@@ -465,7 +464,6 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                 Notes = _processProperties.ShareSettings.ShareNotes
             };
 
-            CreateDownloadShareRequest finaliseReq = req;
             if (_processProperties.ShareSettings.UseDownloadPassword)
             {
                 // On an encrypted node the stored password becomes the share's encryption
@@ -473,13 +471,13 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                 // are set.
                 if (_processProperties.ShareSettings.NodeIsEncrypted)
                 {
-                    finaliseReq.EncryptionPassword =
+                    req.EncryptionPassword =
                         DPAPIUtils.Decrypt(_processProperties.ShareSettings.EncryptedDownloadPw);
                 }
                 else
                 {
-                    finaliseReq.SmsRecipients = _processProperties.SMSNumbers;
-                    finaliseReq.AccessPassword =
+                    req.SmsRecipients = _processProperties.SMSNumbers;
+                    req.AccessPassword =
                         DPAPIUtils.Decrypt(_processProperties.ShareSettings.EncryptedDownloadPw);
                 }
             }
@@ -493,7 +491,7 @@ namespace MELNORIX.Ui.UiModels.ViewModels
             try
             {
                 accessKey =
-                    Globals.ThisAddIn.Api.CreateDownloadShare(_processProperties.DisplayName, finaliseReq, null)
+                    Globals.ThisAddIn.Api.CreateDownloadShare(_processProperties.DisplayName, req, null)
                         .AccessKey;
             }
             finally
