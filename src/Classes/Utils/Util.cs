@@ -93,7 +93,7 @@ namespace MELNORIX.Classes.Utils
 
         public static Color HexARGBToColor(string hexToConvert)
         {
-            string currentHex = (string)hexToConvert.Clone();
+            string currentHex = hexToConvert;
             if (currentHex.StartsWith("#"))
             {
                 currentHex = currentHex.Substring(1);

@@ -38,13 +38,13 @@ namespace MELNORIX.Ui.UserControls
             Dictionary<string, System.Drawing.Color> colorDict = Classes.Utils.Util.GenerateSvgColorDict(new System.Drawing.Color[] {
                 Config.COLOR_DARK_GREY, Config.COLOR_DARK_GREY, Config.COLOR_DARK_GREY, Config.COLOR_DARK_GREY });
 
-            Image_Logging_Section.Source = (ImageSource)ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
+            Image_Logging_Section.Source = ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
                 Properties.Resources.ico_section_logging, (int)Image_Logging_Section.Width);
-            Image_SystemInfo_Section.Source = (ImageSource)ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
+            Image_SystemInfo_Section.Source = ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
                 Properties.Resources.ico_section_systeminfo, (int)Image_SystemInfo_Section.Width);
-            Image_Instabrand_Section.Source = (ImageSource)ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
+            Image_Instabrand_Section.Source = ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
                 Properties.Resources.ico_section_instabrand, (int)Image_Instabrand_Section.Width);
-            Image_Legal_Section.Source = (ImageSource)ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
+            Image_Legal_Section.Source = ImageHandler.GenerateColoredBitmapImageFromSvgBytes(colorDict,
                 Properties.Resources.ico_section_privacyanddpi, (int)Image_Legal_Section.Width);
         }
 

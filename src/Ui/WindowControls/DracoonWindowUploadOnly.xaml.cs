@@ -51,7 +51,7 @@ namespace MELNORIX.Ui.WindowControls
                 MELNORIX.Properties.Strings.UI_Settings_ULOnly_Title);
 
             // Set window icon
-            this.Icon = (ImageSource)ImageHandler.ConvertBitmapToBitmapImage(ImageHandler.LoadBrandingImage(ImageHandler.BrandingImageType.Squared,
+            this.Icon = ImageHandler.ConvertBitmapToBitmapImage(ImageHandler.LoadBrandingImage(ImageHandler.BrandingImageType.Squared,
                 ImageHandler.WINDOW_ICON_SIZE, ImageHandler.WINDOW_ICON_SIZE));
 
             // Guards against adding a second settings control if LoadContents runs again on the
