@@ -760,8 +760,8 @@ namespace MELNORIX.Classes.OutlookHandling
             {
                 // Meetings take their RTF body from the associated appointment, so edits made
                 // there show in the meeting editor.
-                var ass = this.meetingItem.GetAssociatedAppointment(false);
-                this.meetingItem.RTFBody = ass.RTFBody;
+                var associatedAppointment = this.meetingItem.GetAssociatedAppointment(false);
+                this.meetingItem.RTFBody = associatedAppointment.RTFBody;
             }
         }
 

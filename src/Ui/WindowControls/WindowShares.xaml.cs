@@ -627,16 +627,16 @@ namespace MELNORIX.Ui.WindowControls
         /// </summary>
         private void DLShares_Row_DoubleClicked(object sender, RoutedEventArgs e)
         {
-            var dg2 = (DataGridRow)sender;
-            var ex = FindVisualChild<Expander>(dg2);
-            ex.IsExpanded = dg2.DetailsVisibility == Visibility.Collapsed;
+            var row = (DataGridRow)sender;
+            var expander = FindVisualChild<Expander>(row);
+            expander.IsExpanded = row.DetailsVisibility == Visibility.Collapsed;
         }
 
         private void ULShares_Row_DoubleClicked(object sender, RoutedEventArgs e)
         {
-            var dg2 = (DataGridRow)sender;
-            var ex = FindVisualChild<Expander>(dg2);
-            ex.IsExpanded = dg2.DetailsVisibility == Visibility.Collapsed;
+            var row = (DataGridRow)sender;
+            var expander = FindVisualChild<Expander>(row);
+            expander.IsExpanded = row.DetailsVisibility == Visibility.Collapsed;
         }
 
         /// <summary>
