@@ -202,8 +202,8 @@ namespace MELNORIX.Ui.UserControls
 
             // Setting IsChecked raises Checked and Unchecked only when the value changes, so an
             // initially unchecked box would never trigger Limit_Changed. This call applies the
-            // state explicitly. It also overrides line 174, which enabled the field even while the
-            // limit box is unchecked.
+            // state explicitly. It also overrides the IsEnabled set just above, which enabled the
+            // field even while the limit box is unchecked.
             SetLimitFieldsEnableState(CheckBox_Limit.IsChecked.Value);
             
             CheckBox_Expiration.IsChecked = Globals.ThisAddIn.RegistrySettings.GetEmailBodyCryptoSettings().ExpirationEnabled.SettingValue;

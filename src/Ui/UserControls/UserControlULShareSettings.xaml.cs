@@ -331,7 +331,7 @@ namespace MELNORIX.Ui.UserControls
                 
                 // This flag is cleared only when the user moves away from the value a remote
                 // server set: either the day count or the expiry checkbox differs from what is
-                // stored. Both checks must run before lines 309–310 overwrite the stored values,
+                // stored. Both checks must run before the writes below overwrite the stored values,
                 // or the comparison would always match.
                 if (Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LastExpirationAfterChangedByRemoteServer.SettingValue &&
                     diff != Globals.ThisAddIn.RegistrySettings.GetULShareSettings().LastExpirationAfter.SettingValue)
