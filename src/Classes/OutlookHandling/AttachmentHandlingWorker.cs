@@ -331,11 +331,6 @@ namespace MELNORIX.Classes.OutlookHandling
 						AddInExceptionCauses.Unknown);
                     
                 }
-                else if (uploadException is DracoonAddInException dae)
-                {
-                    throw dae;
-                    
-                }
                 else
                 {
                     throw uploadException;
