@@ -439,16 +439,15 @@ namespace MELNORIX.Ui
                         catch (System.Exception)
                         {
                         }
-                        // This runs inside the loop, so in upload mode conversion starts once per
-                        // attachment with the list gathered so far.
-                        if (onlyUpload)
-                        {
-                            dataspaceOutlookItem.isOnlyForUpload = true;
-                            dataspaceOutlookItem.StartDataspaceConversionForThisItem(false, dataspaceOutlookItem.ValidDataspaceAttachments);
-                        }
-                        // In upload mode the removal list is always empty, so nothing is removed.
-                        dataspaceOutlookItem.RemoveAttachments(attachmentsToRemove);
                     }
+                    // After the loop: in upload mode conversion starts once with all selected attachments.
+                    if (onlyUpload)
+                    {
+                        dataspaceOutlookItem.isOnlyForUpload = true;
+                        dataspaceOutlookItem.StartDataspaceConversionForThisItem(false, dataspaceOutlookItem.ValidDataspaceAttachments);
+                    }
+                    // In upload mode the removal list is always empty, so nothing is removed.
+                    dataspaceOutlookItem.RemoveAttachments(attachmentsToRemove);
                 }
 
             }
