@@ -337,6 +337,15 @@ namespace MELNORIX.Ui
                         BrandingConfig.branding_id, Assembly.GetExecutingAssembly().GetName().Version.ToString(), this
                     );
                 }
+                else
+                {
+                    ApiCallManager.PostAuthLogin(
+                        new RequestLoginOAuth(currentSetSdsServer, BrandingConfig.oauth_clientid,
+                            BrandingConfig.oauth_clientsecret),
+                        user, pass,
+                        BrandingConfig.branding_id, Assembly.GetExecutingAssembly().GetName().Version.ToString(), this
+                    );
+                }
             }
             catch (ApiException ex)
             {
