@@ -3,6 +3,7 @@ using MELNORIX.Classes;
 using MELNORIX.Classes.Exceptions;
 using MELNORIX.Classes.Utils;
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Web.WebView2.Core;
@@ -37,12 +38,12 @@ namespace MELNORIX.Ui.WindowControls
         }
 
         /// <summary>
-        /// PrepareBrowserAsync returns at its first await, so the authorization URL is assigned to
-        /// Source while browser setup may still be pending.
+        /// The browser is set up first, so the authorization URL is assigned to Source only after
+        /// the custom environment and settings are in place.
         /// </summary>
-        private void Window_Loaded(object sender, EventArgs e)
+        private async void Window_Loaded(object sender, EventArgs e)
         {
-            PrepareBrowserAsync();
+            await PrepareBrowserAsync();
             NavigateToAuthorizationUri();
         }
 
@@ -242,10 +243,9 @@ namespace MELNORIX.Ui.WindowControls
         }
 
         /// <summary>
-        /// This is async void, so exceptions cannot reach the caller. They are only logged, and the
-        /// window stays open.
+        /// Exceptions do not reach the caller. They are only logged, and the window stays open.
         /// </summary>
-        private async void PrepareBrowserAsync()
+        private async Task PrepareBrowserAsync()
         {
             try
             {
