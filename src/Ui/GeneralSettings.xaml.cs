@@ -88,34 +88,34 @@ namespace MELNORIX.Ui
                 try
                 {
                     // The ribbon is refreshed only when the server confirms the logout. The local
-                    // credentials below are cleared either way, unless the call throws an
+                    // credentials below are cleared either way, also when the call throws an
                     // ApiException.
                     if (ApiCallManager.PostUserLogout(new SdsApi.Model.Request.RequestPostUserLogout(Globals.ThisAddIn.RegistrySettings.GetServerSettings().TargetServer.SettingValue, false), Properties.BrandingConfig.branding_id, Assembly.GetExecutingAssembly().GetName().Version.ToString()))
                     {
                         SdsMainRibbon.RefreshRibbon(new string[0]);
                     }
-                    lbl_server_value.Content = Strings.generalsettings_lbl_server_value_notloggedin;
-                    lbl_user_value.Content = Strings.generalsettings_lbl_user_value_notloggedin;
-
-                    // The server, upload target, name, password, both OAuth tokens and the key
-                    // password are all cleared before one SaveAll. After that, a new login starts
-                    // with no leftover identity or target.
-                    Globals.ThisAddIn.RegistrySettings.GetServerSettings().TargetServer.SettingValue = "";
-                    Globals.ThisAddIn.RegistrySettings.GetShareSettings().CurrentUploadTargetId.SettingValue = -1;
-                    Globals.ThisAddIn.RegistrySettings.GetShareSettings().CurrentUploadTargetPath.SettingValue = "";
-                    Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().Name.SettingValue = "";
-                    Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().Password.SettingValue = "";
-                    Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().OAuthToken.SettingValue = "";
-                    Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().OAuthRefreshToken.SettingValue = "";
-                    Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().EncryptionPassword.SettingValue = "";
-                    Globals.ThisAddIn.RegistrySettings.SaveAll();
-
-                    grid_privatekey.Visibility = Visibility.Collapsed;
-                    btn_logout.Visibility = Visibility.Hidden;
                 }
                 catch (ApiException)
                 {
                 }
+                lbl_server_value.Content = Strings.generalsettings_lbl_server_value_notloggedin;
+                lbl_user_value.Content = Strings.generalsettings_lbl_user_value_notloggedin;
+
+                // The server, upload target, name, password, both OAuth tokens and the key
+                // password are all cleared before one SaveAll. After that, a new login starts
+                // with no leftover identity or target.
+                Globals.ThisAddIn.RegistrySettings.GetServerSettings().TargetServer.SettingValue = "";
+                Globals.ThisAddIn.RegistrySettings.GetShareSettings().CurrentUploadTargetId.SettingValue = -1;
+                Globals.ThisAddIn.RegistrySettings.GetShareSettings().CurrentUploadTargetPath.SettingValue = "";
+                Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().Name.SettingValue = "";
+                Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().Password.SettingValue = "";
+                Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().OAuthToken.SettingValue = "";
+                Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().OAuthRefreshToken.SettingValue = "";
+                Globals.ThisAddIn.RegistrySettings.GetUserRegistrySettings().EncryptionPassword.SettingValue = "";
+                Globals.ThisAddIn.RegistrySettings.SaveAll();
+
+                grid_privatekey.Visibility = Visibility.Collapsed;
+                btn_logout.Visibility = Visibility.Hidden;
             }
             else if (sender == btn_deleteprivatekey)
             {
