@@ -248,13 +248,14 @@ namespace MELNORIX.Ui.UiModels.ViewModels
                 }
             }
             // Close is only shown once nothing is running and nothing is still waiting. Failed
-            // tasks stay in the list but no longer count as waiting.
+            // tasks stay in the list but no longer count as waiting. A body-encryption task that
+            // is still waiting now can no longer start, since another task failed or was cancelled.
             if(_runningTasks == 0)
             {
                 bool isEmpty = true;
                 foreach (ProcessTask process in Processes)
                 {
-                    if(process.IsWaiting())
+                    if(process.IsWaiting() && !process.IsMailBodyEncryptionTask())
                     {
                         isEmpty = false;
                         break;
