@@ -403,8 +403,9 @@ namespace MELNORIX.Classes.OutlookHandling
                     {
                         request.EncryptionPassword = CryptoUtils.Decrypt(conversionItem.ShareSettings.EncryptedDownloadPw);
                     }
-                    catch (Exception)
+                    catch (ArgumentNullException)
                     {
+                        request.EncryptionPassword = Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().LastDownloadPassword.SettingValue;
                     }
                 }
                 else
@@ -415,8 +416,9 @@ namespace MELNORIX.Classes.OutlookHandling
                     {
                         request.AccessPassword = CryptoUtils.Decrypt(conversionItem.ShareSettings.EncryptedDownloadPw);
                     }
-                    catch (Exception)
+                    catch (ArgumentNullException)
                     {
+                        request.AccessPassword = Globals.ThisAddIn.RegistrySettings.GetDLShareSettings().LastDownloadPassword.SettingValue;
                     }
                 }   
             }
