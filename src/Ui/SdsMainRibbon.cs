@@ -424,12 +424,14 @@ namespace MELNORIX.Ui
                                 PropertyType = MailDataspaceAttachmentProperties.Type.NewUpload,
                                 SharingProperties = sharingProperties
                             };
-                            // In convert mode the attachment is only queued for removal; it is
-                            // removed after its link text has been added.
+                            // In convert mode the attachment is only queued for removal once
+                            // its link text has been added; it is removed after the loop.
                             if (!onlyUpload)
                             {
-                                dataspaceOutlookItem.AddDataspaceAttachmentShareToOutlookItemText(attachmentProperties);
-                                attachmentsToRemove.Add(attachment);
+                                if (dataspaceOutlookItem.AddDataspaceAttachmentShareToOutlookItemText(attachmentProperties))
+                                {
+                                    attachmentsToRemove.Add(attachment);
+                                }
                             }
                             else
                             {
