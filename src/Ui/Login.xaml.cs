@@ -330,22 +330,16 @@ namespace MELNORIX.Ui
                 {
                     btn_ok.IsEnabled = false;
                     combo_authtype.IsEnabled = false;
-                    ApiCallManager.PostAuthLogin(
-                        new RequestLoginOAuth(currentSetSdsServer, BrandingConfig.oauth_clientid,
-                            BrandingConfig.oauth_clientsecret),
-                        null, null,
-                        BrandingConfig.branding_id, Assembly.GetExecutingAssembly().GetName().Version.ToString(), this
-                    );
+                    // OAuth signs in in the browser, without name and password.
+                    user = null;
+                    pass = null;
                 }
-                else
-                {
-                    ApiCallManager.PostAuthLogin(
-                        new RequestLoginOAuth(currentSetSdsServer, BrandingConfig.oauth_clientid,
-                            BrandingConfig.oauth_clientsecret),
-                        user, pass,
-                        BrandingConfig.branding_id, Assembly.GetExecutingAssembly().GetName().Version.ToString(), this
-                    );
-                }
+                ApiCallManager.PostAuthLogin(
+                    new RequestLoginOAuth(currentSetSdsServer, BrandingConfig.oauth_clientid,
+                        BrandingConfig.oauth_clientsecret),
+                    user, pass,
+                    BrandingConfig.branding_id, Assembly.GetExecutingAssembly().GetName().Version.ToString(), this
+                );
             }
             catch (ApiException ex)
             {
